@@ -34,13 +34,18 @@ namespace Login_UI.Forms
         /// </summary>
         private void InitializeComponent()
         {
+            components = new Container();
             webView2 = new Microsoft.Web.WebView2.WinForms.WebView2();
+            contextMenuStrip = new ContextMenuStrip(components);
+            toolStripMenuItem_Exit = new ToolStripMenuItem();
             ((System.ComponentModel.ISupportInitialize)webView2).BeginInit();
+            contextMenuStrip.SuspendLayout();
             SuspendLayout();
             // 
             // webView2
             // 
             webView2.AllowExternalDrop = true;
+            webView2.ContextMenuStrip = contextMenuStrip;
             webView2.CreationProperties = null;
             webView2.DefaultBackgroundColor = Color.White;
             webView2.Dock = DockStyle.Fill;
@@ -53,6 +58,19 @@ namespace Login_UI.Forms
             webView2.NavigationCompleted += new EventHandler<Microsoft.Web.WebView2.Core.CoreWebView2NavigationCompletedEventArgs>(browser_NavigationCompleted);
             webView2.MouseDown += new MouseEventHandler(Form_Login_MouseDown);
             webView2.MouseMove += new MouseEventHandler(Form_Login_MouseMove);
+            // 
+            // contextMenuStrip
+            // 
+            contextMenuStrip.Items.AddRange(new ToolStripItem[] { toolStripMenuItem_Exit });
+            contextMenuStrip.Name = "contextMenuStrip";
+            contextMenuStrip.Size = new Size(94, 26);
+            // 
+            // toolStripMenuItem_Exit
+            // 
+            toolStripMenuItem_Exit.Name = "toolStripMenuItem_Exit";
+            toolStripMenuItem_Exit.Size = new Size(93, 22);
+            toolStripMenuItem_Exit.Text = "Exit";
+            toolStripMenuItem_Exit.Click += new System.EventHandler(this.OnExitClick);
             // 
             // Form_Login
             // 
@@ -70,11 +88,14 @@ namespace Login_UI.Forms
             FormClosing += On_Closing;
             Load += new System.EventHandler(this.OnLoad);
             ((System.ComponentModel.ISupportInitialize)webView2).EndInit();
+            contextMenuStrip.ResumeLayout(false);
             ResumeLayout(false);
         }
 
         #endregion
 
         private Microsoft.Web.WebView2.WinForms.WebView2 webView2;
+        private ContextMenuStrip contextMenuStrip;
+        private ToolStripMenuItem toolStripMenuItem_Exit;
     }
 }

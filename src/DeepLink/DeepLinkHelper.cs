@@ -1,0 +1,22 @@
+namespace DeepLink {
+    using System.Text.RegularExpressions;
+
+    /// <summary>
+    /// Gives the name that the remote desktop window of a session carries in its title, for
+    /// set_active_deeplink_window to match.
+    /// </summary>
+    internal static class DeepLinkHelper {
+        private static bool escape = true;
+
+        /// <summary>
+        /// While on, the name comes back regex-escaped.
+        /// </summary>
+        public static void A(bool escape_name) {
+            escape = escape_name;
+        }
+
+        public static string A(string session_id) {
+            return escape ? Regex.Escape(session_id ?? string.Empty) : session_id;
+        }
+    }
+}
