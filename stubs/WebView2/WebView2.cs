@@ -150,7 +150,7 @@ namespace Microsoft.Web.WebView2.WinForms {
             if (CoreWebView2 != null) {
                 lock (CoreWebView2.PostedMessages) { text += Environment.NewLine + string.Join(Environment.NewLine, CoreWebView2.PostedMessages); }
             }
-            TextRenderer.DrawText(e.Graphics, text, Font, ClientRectangle, Color.Black, TextFormatFlags.WordBreak);
+            TextRenderer.DrawText(e.Graphics, text, Font, ClientRectangle, Color.Black, TextFormatFlags.WordBreak | TextFormatFlags.NoPrefix);
         }
     }
 }
