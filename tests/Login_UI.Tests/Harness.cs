@@ -108,6 +108,7 @@ namespace Login_UI.Tests
         public readonly string dir = Path.Combine(Path.GetTempPath(), "login_ui_" + Guid.NewGuid().ToString("N"));
         public readonly PipeServer service;
         public PipeServer remote;
+        public JObject control;
         public Form_Login form;
         public readonly Thread thread;
         private readonly ManualResetEvent created = new ManualResetEvent(false);
@@ -187,7 +188,7 @@ namespace Login_UI.Tests
         public App connect_remote(string host = "remote-host")
         {
             on_ui(() => bridge.connect_remote("session-key", "remote-id", false, false));
-            service.take(ResourceKeyTable.GetString144());
+            control = service.take(ResourceKeyTable.GetString144())[ResourceKeyTable.GetString137()].ToObject<JObject>();
             remote = new PipeServer(service.Name + "_remote");
             JObject data = new JObject { { ResourceKeyTable.GetString181(), remote.Name } };
             service.send(T.msg(ResourceKeyTable.GetString144(), 0, data, host));

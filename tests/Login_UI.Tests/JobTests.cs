@@ -132,7 +132,8 @@ namespace Login_UI.Tests
             {
                 app.remote.take(ResourceKeyTable.GetString157());
                 T.wait_until(() => T.get<string>(app.form, "m_remote_host_name") == "host-a");
-                Assert.Equal("session-key", T.get<Common.js_bridge.JS_Bridge>(app.form, "m_js_bridge") == app.bridge ? "session-key" : null);
+                Assert.Equal("session-key", (string)app.control[ResourceKeyTable.GetString140()]);
+                Assert.Equal("remote-id", (string)app.control[ResourceKeyTable.GetString141()]);
             }
         }
 
@@ -273,7 +274,9 @@ namespace Login_UI.Tests
         {
             using (App app = new App().loaded())
             {
+                string english = UiResources.GetTextEight();
                 app.on_ui(() => app.bridge.set_language("ko"));
+                Assert.NotEqual(english, UiResources.GetTextEight());
                 Assert.Equal("ko", Utils.ReadRegistry(Form_Login._registry_path, ResourceKeyTable.GetString18(), ""));
                 Assert.Equal("ko", CultureInfo.DefaultThreadCurrentUICulture.Name);
                 app.on_ui(() => typeof(Form_Login).GetMethod("redirectLogin", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app.form, null));
