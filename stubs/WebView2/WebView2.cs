@@ -11,23 +11,18 @@ namespace Microsoft.Web.WebView2.Core {
     }
 
     public class CoreWebView2NavigationStartingEventArgs : EventArgs {
-        public string Uri { get; internal set; }
     }
 
     public class CoreWebView2NavigationCompletedEventArgs : EventArgs {
-        public bool IsSuccess { get; internal set; }
     }
 
     public class CoreWebView2NewWindowRequestedEventArgs : EventArgs {
-        public string Uri { get; internal set; }
         public bool Handled { get; set; }
     }
 
     public class CoreWebView2Environment {
-        public string UserDataFolder { get; private set; }
-
         public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null, string userDataFolder = null, object options = null) {
-            return Task.FromResult(new CoreWebView2Environment { UserDataFolder = userDataFolder });
+            return Task.FromResult(new CoreWebView2Environment());
         }
     }
 
@@ -80,8 +75,8 @@ namespace Microsoft.Web.WebView2.Core {
         /// <summary>
         /// What the page does when its script opens a window.
         /// </summary>
-        public bool OpenWindow(string uri) {
-            CoreWebView2NewWindowRequestedEventArgs args = new CoreWebView2NewWindowRequestedEventArgs { Uri = uri };
+        public bool OpenWindow() {
+            CoreWebView2NewWindowRequestedEventArgs args = new CoreWebView2NewWindowRequestedEventArgs();
             if (NewWindowRequested != null) { NewWindowRequested(this, args); }
             return !args.Handled;
         }
@@ -124,8 +119,8 @@ namespace Microsoft.Web.WebView2.WinForms {
             set {
                 source = value;
                 Invalidate();
-                if (NavigationStarting != null) { NavigationStarting(this, new CoreWebView2NavigationStartingEventArgs { Uri = value.ToString() }); }
-                Action completed = () => { if (NavigationCompleted != null) { NavigationCompleted(this, new CoreWebView2NavigationCompletedEventArgs { IsSuccess = true }); } };
+                if (NavigationStarting != null) { NavigationStarting(this, new CoreWebView2NavigationStartingEventArgs()); }
+                Action completed = () => { if (NavigationCompleted != null) { NavigationCompleted(this, new CoreWebView2NavigationCompletedEventArgs()); } };
                 if (IsHandleCreated) { BeginInvoke(completed); } else { completed(); }
             }
         }

@@ -358,7 +358,7 @@ namespace Login_UI.Tests
                 Assert.False(app.form.ShowInTaskbar);
                 Assert.NotNull(T.get<KioskGuard>(app.form, "m_kiosk_guard"));
                 bool opened = true;
-                app.on_ui(() => opened = app.web_view.CoreWebView2.OpenWindow("http://localhost/popup"));
+                app.on_ui(() => opened = app.web_view.CoreWebView2.OpenWindow());
                 Assert.False(opened);
             }
         }
