@@ -87,6 +87,8 @@ namespace Microsoft.Web.WebView2.WinForms {
     using System;
     using System.ComponentModel;
     using System.Drawing;
+    using System.Net;
+    using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Forms;
     using Microsoft.Web.WebView2.Core;
@@ -112,7 +114,9 @@ namespace Microsoft.Web.WebView2.WinForms {
         public event EventHandler<CoreWebView2NavigationCompletedEventArgs> NavigationCompleted;
 
         /// <summary>
-        /// Setting it raises NavigationStarting, then NavigationCompleted on the UI thread.
+        /// Setting it raises NavigationStarting, requests the address off the UI thread as a
+        /// browser loads it, and when the answer or the failure comes raises NavigationCompleted
+        /// on the UI thread.
         /// </summary>
         public Uri Source {
             get { return source; }
@@ -121,7 +125,11 @@ namespace Microsoft.Web.WebView2.WinForms {
                 Invalidate();
                 if (NavigationStarting != null) { NavigationStarting(this, new CoreWebView2NavigationStartingEventArgs()); }
                 Action completed = () => { if (NavigationCompleted != null) { NavigationCompleted(this, new CoreWebView2NavigationCompletedEventArgs()); } };
-                if (IsHandleCreated) { BeginInvoke(completed); } else { completed(); }
+                ThreadPool.QueueUserWorkItem(state => {
+                    try { using (WebRequest.Create(value).GetResponse()) { } } catch (Exception) { }
+                    // Closed before the page answered: no window is left to tell.
+                    try { BeginInvoke(completed); } catch (InvalidOperationException) { }
+                });
             }
         }
 
