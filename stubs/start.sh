@@ -45,5 +45,5 @@ helper=$!
 trap 'kill $helper 2>/dev/null' EXIT
 sleep 1
 echo "log: ~/.config/Login_UI/logs/Login_UI.log; exit password: $EXIT_PASSWORD"
-if [ -z "$DISPLAY" ]; then run="xvfb-run -a"; fi
+if [ -z "$DISPLAY" ]; then run="xvfb-run -a -s -noreset"; fi
 $run mono bin/Debug/net48/Login_UI.exe "$@" </dev/null
