@@ -135,7 +135,7 @@ namespace Login_UI.Tests
                 foreach (KeyValuePair<string, object> pair in values.Where(pair => pair.Value != null))
                     key.SetValue(pair.Key, pair.Value);
 
-            List<Form> before = Application.OpenForms.Cast<Form>().ToList();
+            List<Form> before = T.open_forms();
             if (serve)
                 service = new PipeServer(pipe_name, handshake_code);
             thread = new Thread(() =>
@@ -158,8 +158,8 @@ namespace Login_UI.Tests
             if (args == null)
                 created.WaitOne(10000);
             else
-                T.wait_until(() => (form = Application.OpenForms.OfType<Form_Login>().Except(before.OfType<Form_Login>()).FirstOrDefault()) != null
-                    || !thread.IsAlive || Application.OpenForms.Cast<Form>().Any(box => box.GetType().Name == "MessageBoxForm"), 10000, "form");
+                T.wait_until(() => (form = T.open_forms().OfType<Form_Login>().Except(before.OfType<Form_Login>()).FirstOrDefault()) != null
+                    || !thread.IsAlive || T.open_forms().Any(box => box.GetType().Name == "MessageBoxForm"), 10000, "form");
         }
 
         public WebView2 web_view => T.get<WebView2>(form, "webView2");
@@ -214,8 +214,9 @@ namespace Login_UI.Tests
             // Under Mono a form that Application.Exit ended during Load stays listed, and the
             // next program's Application.Exit would stumble on it.
             MethodInfo remove = typeof(FormCollection).GetMethod("Remove", BindingFlags.NonPublic | BindingFlags.Instance);
-            foreach (Form closed in Application.OpenForms.Cast<Form>().Where(open => open.IsDisposed).ToList())
-                remove.Invoke(Application.OpenForms, new object[] { closed });
+            lock (Application.OpenForms)
+                foreach (Form closed in T.open_forms().Where(open => open.IsDisposed))
+                    remove.Invoke(Application.OpenForms, new object[] { closed });
         }
     }
 
@@ -230,6 +231,14 @@ namespace Login_UI.Tests
                     throw new TimeoutException("waited for " + what);
                 Thread.Sleep(10);
             }
+        }
+
+        /// <summary>
+        /// Mono adds and removes open forms under a lock on the collection.
+        /// </summary>
+        public static List<Form> open_forms()
+        {
+            lock (Application.OpenForms) return Application.OpenForms.Cast<Form>().ToList();
         }
 
         public static string msg(string type, int? code = null, JObject data = null, string message = null)
@@ -277,7 +286,7 @@ namespace Login_UI.Tests
         public static string answer(Func<Form, bool> which, Action<Form> answer)
         {
             Form found = null;
-            wait_until(() => (found = Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(which)) != null && found.Visible, 10000, "dialog");
+            wait_until(() => (found = open_forms().FirstOrDefault(which)) != null && found.Visible, 10000, "dialog");
             string caption = null;
             found.Invoke(new Action(() => { caption = found.Text; answer(found); }));
             return caption;

@@ -92,7 +92,9 @@ namespace Login_UI.Tests
         {
             using (App app = new App(handshake_code: 5))
             {
-                T.wait_until(() => app.form.Visible);
+                // Answered once the form is listed, as a user's click would be: Application.Exit
+                // closes the listed forms, and Mono lists a form only after it became visible.
+                T.wait_until(() => T.open_forms().Contains(app.form));
                 Assert.Equal(UiResources.GetTextSix(), T.close_message_box());
                 // Application.Exit from the pipe thread closes the window; a second program run in
                 // the same Mono process may keep its UI thread alive after that, so the close is
@@ -149,7 +151,7 @@ namespace Login_UI.Tests
                     return (int)data[ResourceKeyTable.GetString156()];
                 }).ToList();
                 Assert.Equal(new[] { 257, 259, 260, 261 }, codes.OrderBy(code => code));
-                T.wait_until(() => collector.events.Any(e => e.Contains("succeeded")));
+                T.wait_until(() => { lock (collector.events) return collector.events.Any(e => e.Contains("succeeded")); });
                 Assert.Single(Directory.GetFiles(Path.Combine(app.dir, string.Format(ResourceKeyTable.GetString46(), Form_Login._product_name))));
             }
         }
@@ -162,7 +164,7 @@ namespace Login_UI.Tests
             {
                 app.remote.take(ResourceKeyTable.GetString157());
                 app.remote.Dispose();
-                T.wait_until(() => collector.events.Any(e => e.Contains("failed")));
+                T.wait_until(() => { lock (collector.events) return collector.events.Any(e => e.Contains("failed")); });
                 string query = string.Format(ResourceKeyTable.GetString90(), ResourceKeyTable.GetString91(), "en", ResourceKeyTable.GetString91());
                 T.wait_until(() => app.web_view.Source.Query == "?" + query);
             }
@@ -308,7 +310,7 @@ namespace Login_UI.Tests
             {
                 app.form.BeginInvoke(new Action(app.form.Close));
                 T.answer_password("wrong");
-                T.wait_until(() => Application.OpenForms.OfType<Form_Passwd>().Count() == 0);
+                T.wait_until(() => T.open_forms().OfType<Form_Passwd>().Count() == 0);
                 Assert.False(app.ended(500));
                 app.form.BeginInvoke(new Action(app.form.Close));
                 T.answer_password("secret");
