@@ -313,7 +313,7 @@ namespace Login_UI.Tests
     internal class Collector : IDisposable
     {
         public readonly string Url = "http://127.0.0.1:" + new Random().Next(20000, 60000) + "/";
-        public readonly List<string> events = new List<string>();
+        private readonly List<string> events = new List<string>();
         private readonly HttpListener listener = new HttpListener();
 
         public Collector()
@@ -334,6 +334,11 @@ namespace Login_UI.Tests
                 }
                 catch (Exception) { }
             }) { IsBackground = true }.Start();
+        }
+
+        public bool has(string text)
+        {
+            lock (events) return events.Any(e => e.Contains(text));
         }
 
         public void Dispose() => listener.Close();

@@ -151,7 +151,7 @@ namespace Login_UI.Tests
                     return (int)data[ResourceKeyTable.GetString156()];
                 }).ToList();
                 Assert.Equal(new[] { 257, 259, 260, 261 }, codes.OrderBy(code => code));
-                T.wait_until(() => { lock (collector.events) return collector.events.Any(e => e.Contains("succeeded")); });
+                T.wait_until(() => collector.has("succeeded"));
                 Assert.Single(Directory.GetFiles(Path.Combine(app.dir, string.Format(ResourceKeyTable.GetString46(), Form_Login._product_name))));
             }
         }
@@ -164,7 +164,7 @@ namespace Login_UI.Tests
             {
                 app.remote.take(ResourceKeyTable.GetString157());
                 app.remote.Dispose();
-                T.wait_until(() => { lock (collector.events) return collector.events.Any(e => e.Contains("failed")); });
+                T.wait_until(() => collector.has("failed"));
                 string query = string.Format(ResourceKeyTable.GetString90(), ResourceKeyTable.GetString91(), "en", ResourceKeyTable.GetString91());
                 T.wait_until(() => app.web_view.Source.Query == "?" + query);
             }
