@@ -602,7 +602,7 @@ namespace DeepLink {
             } else {
                 // Until the handshake has set connected, nothing is sent and the session key is
                 // not stored.
-                if (!this.localPipe.A() || !this.connected) { return; }
+                if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
                 var obj = new JObject();
                 obj.Add(ResourceKeyTable.GetString140(), (JToken)privateKey);
                 obj.Add(ResourceKeyTable.GetString141(), (JToken)remoteId);
@@ -628,7 +628,7 @@ namespace DeepLink {
             string privateKey = this.sessionId;
             if (!string.IsNullOrEmpty(key)) { privateKey = key; }
             if (string.IsNullOrEmpty(privateKey)) { return; }
-            if (!this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString140(), (JToken)privateKey);
             var jo = new JObject();
@@ -641,7 +641,7 @@ namespace DeepLink {
 
         public void SendRemoteStatus(string key) {
             if (string.IsNullOrEmpty(key)) { return; }
-            if (!this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
             var jo = new JObject();
             jo.Add(ResourceKeyTable.GetString140(), (JToken)key);
             var obj = new JObject();
@@ -657,7 +657,7 @@ namespace DeepLink {
         /// under the GetString36 key.
         /// </summary>
         public void SendRemoteControlled(bool accept) {
-            if (!this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
             var jo = new JObject();
             jo.Add(ResourceKeyTable.GetString36(), (JToken)(accept ? ResourceKeyTable.GetString151() : ResourceKeyTable.GetString150()));
             var obj = new JObject();
@@ -673,7 +673,7 @@ namespace DeepLink {
         /// every other message. The answer arrives as a GetString154 message.
         /// </summary>
         public void RequestPromptState() {
-            if (!this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString154());
@@ -727,7 +727,7 @@ namespace DeepLink {
         /// replies of that type from either pipe raise sendDataRequested.
         /// </summary>
         public void SendDataToPeer(ref SEND_DATA data) {
-            if (!this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString159(), (JToken)data._int_value);
             obj.Add(ResourceKeyTable.GetString160(), (JToken)data._double_value);
@@ -746,7 +746,7 @@ namespace DeepLink {
         /// Answered by a GetString167 message whose version string goes to versionInfoReceived.
         /// </summary>
         public void RequestVideoStatus() {
-            if (!this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString167());
@@ -761,7 +761,7 @@ namespace DeepLink {
         /// arrive as GetString180.
         /// </summary>
         public void RequestServerState() {
-            if (!this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString169());
@@ -775,7 +775,7 @@ namespace DeepLink {
         /// Answered by a GetString171 message, which reaches localDeviceInfoReceived even on error.
         /// </summary>
         public void RequestLocalDeviceInfo() {
-            if (!this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString171());
@@ -793,7 +793,7 @@ namespace DeepLink {
             this.connected = false;
             this.remotePipeName = null;
             this.sessionId = null;
-            if (this.localIpcConnected != null) { this.localIpcConnected(); }
+            this.localIpcConnected?.Invoke();
         }
 
         /// <summary>
@@ -804,7 +804,7 @@ namespace DeepLink {
             this.connected = false;
             this.remotePipeName = null;
             this.sessionId = null;
-            if (this.localIpcDisconnected != null) { this.localIpcDisconnected(); }
+            this.localIpcDisconnected?.Invoke();
         }
 
         private void OnLocalPipeMessage(string message) {
@@ -838,7 +838,7 @@ namespace DeepLink {
                     if (errorCode == 0) {
                         this.connected = true;
                     }
-                    if (this.localAuthCompleted != null) { this.localAuthCompleted(this.connected); }
+                    this.localAuthCompleted?.Invoke(this.connected);
                 } else if (msgType == ResourceKeyTable.GetString144()) {
                     // On success the reply names a second pipe under GetString181. It is stored
                     // before ConnectAuth runs so that OnRemotePipeConnected can report it.
@@ -849,7 +849,7 @@ namespace DeepLink {
                         // this reply.
                         if (!this.ConnectAuth(this.remotePipeName)) { return; }
                     }
-                    if (this.remoteConnected != null) { this.remoteConnected(errorCode, errorMessage); }
+                    this.remoteConnected?.Invoke(errorCode, errorMessage);
                 } else if (msgType == ResourceKeyTable.GetString146()) {
                     // The session-stop reply drops the remote pipe built by ConnectAuth when
                     // remotePipe.A() is true. The field stays null until the next successful
@@ -862,15 +862,15 @@ namespace DeepLink {
                     // Stored so that SendDataToPeer can address the controlling side.
                     string remoteId = obj[ResourceKeyTable.GetString137()].ToObject<JObject>()[ResourceKeyTable.GetString140()].ToString();
                     this.remoteSessionId = remoteId;
-                    if (this.remoteControlledStarted != null) { this.remoteControlledStarted(remoteId); }
+                    this.remoteControlledStarted?.Invoke(remoteId);
                 } else if (msgType == ResourceKeyTable.GetString178()) {
                     string remoteId = obj[ResourceKeyTable.GetString137()].ToObject<JObject>()[ResourceKeyTable.GetString140()].ToString();
                     // The stored remote session is cleared before subscribers run, so they get the
                     // id from the message instead.
                     this.remoteSessionId = null;
-                    if (this.remoteControlledStopped != null) { this.remoteControlledStopped(remoteId); }
+                    this.remoteControlledStopped?.Invoke(remoteId);
                 } else if (msgType == ResourceKeyTable.GetString152()) {
-                    if (this.remoteControlledSetPrompt != null) { this.remoteControlledSetPrompt(errorCode, errorMessage); }
+                    this.remoteControlledSetPrompt?.Invoke(errorCode, errorMessage);
                 } else if (msgType == ResourceKeyTable.GetString154()) {
                     // The handler runs only for a successful reply that has a payload. An error
                     // reply raises nothing.
@@ -880,10 +880,10 @@ namespace DeepLink {
                         // same value SendRemoteControlled sends for acceptance. Anything else
                         // counts as refused.
                         bool accepted = data[ResourceKeyTable.GetString36()].ToString().ToLower() == ResourceKeyTable.GetString151();
-                        if (this.remoteControlledGetPrompt != null) { this.remoteControlledGetPrompt(errorCode, accepted, errorMessage); }
+                        this.remoteControlledGetPrompt?.Invoke(errorCode, accepted, errorMessage);
                     }
                 } else if (msgType == ResourceKeyTable.GetString163()) {
-                    if (this.sendDataRequested != null) { this.sendDataRequested(errorCode, errorMessage); }
+                    this.sendDataRequested?.Invoke(errorCode, errorMessage);
                 } else if (msgType == ResourceKeyTable.GetString176()) {
                     // The sender id is read from the top level, outside the payload. A data
                     // message without a payload raises nothing.
@@ -895,7 +895,7 @@ namespace DeepLink {
                         sData._bool_value = data[ResourceKeyTable.GetString161()].ToObject<bool>();
                         sData._double_value = data[ResourceKeyTable.GetString160()].ToObject<double>();
                         sData._string_value = data[ResourceKeyTable.GetString162()].ToString();
-                        if (this.dataReceived != null) { this.dataReceived(deviceId, ref sData); }
+                        this.dataReceived?.Invoke(deviceId, ref sData);
                     }
                 } else if (msgType == ResourceKeyTable.GetString179()) {
                     // A device-info change without a payload is ignored.
@@ -903,19 +903,19 @@ namespace DeepLink {
                     JObject data = obj[ResourceKeyTable.GetString137()].ToObject<JObject>();
                     string deviceName = data[ResourceKeyTable.GetString56()].ToString();
                     string deviceId = data[ResourceKeyTable.GetString141()].ToString();
-                    if (this.deviceInfoChanged != null) { this.deviceInfoChanged(deviceName, deviceId); }
+                    this.deviceInfoChanged?.Invoke(deviceName, deviceId);
                 } else if (msgType == ResourceKeyTable.GetString169()) {
                     if (!obj.ContainsKey(ResourceKeyTable.GetString137())) { return; }
                     int state = obj[ResourceKeyTable.GetString137()].ToObject<JObject>()[ResourceKeyTable.GetString74()].ToObject<int>();
-                    if (this.serverConnectionState != null) { this.serverConnectionState(errorCode, errorMessage, state); }
+                    this.serverConnectionState?.Invoke(errorCode, errorMessage, state);
                 } else if (msgType == ResourceKeyTable.GetString180()) {
                     if (!obj.ContainsKey(ResourceKeyTable.GetString137())) { return; }
                     int state = obj[ResourceKeyTable.GetString137()].ToObject<JObject>()[ResourceKeyTable.GetString74()].ToObject<int>();
-                    if (this.serverConnectionStateChanged != null) { this.serverConnectionStateChanged(state); }
+                    this.serverConnectionStateChanged?.Invoke(state);
                 } else if (msgType == ResourceKeyTable.GetString167()) {
                     if (!obj.ContainsKey(ResourceKeyTable.GetString137())) { return; }
                     string version = obj[ResourceKeyTable.GetString137()].ToObject<JObject>()[ResourceKeyTable.GetString68()].ToString();
-                    if (this.versionInfoReceived != null) { this.versionInfoReceived(version); }
+                    this.versionInfoReceived?.Invoke(version);
                 } else if (msgType == ResourceKeyTable.GetString171()) {
                     // The values stay empty on error or a missing payload. The handler still runs,
                     // so callers learn the outcome from errorCode.
@@ -926,7 +926,7 @@ namespace DeepLink {
                         deviceName = data[ResourceKeyTable.GetString56()].ToString();
                         deviceId = data[ResourceKeyTable.GetString141()].ToString();
                     }
-                    if (this.localDeviceInfoReceived != null) { this.localDeviceInfoReceived(errorCode, deviceName, deviceId); }
+                    this.localDeviceInfoReceived?.Invoke(errorCode, deviceName, deviceId);
                 } else {
                     // Types not handled above are logged at verbose level and otherwise ignored.
                     Log.VERBOSE(string.Format(ResourceKeyTable.GetString183(), (object)message));
@@ -942,7 +942,7 @@ namespace DeepLink {
         /// </summary>
         private void OnRemotePipeConnected() {
             Log.DEBUG(ResourceKeyTable.GetString185());
-            if (this.remoteIpcConnected != null) { this.remoteIpcConnected(this.remotePipeName, this.sessionId); }
+            this.remoteIpcConnected?.Invoke(this.remotePipeName, this.sessionId);
         }
 
         private void OnRemotePipeDisconnected() {
@@ -950,7 +950,7 @@ namespace DeepLink {
             // Subscribers are told before the pipe name and session key are cleared, so they
             // receive the values of the session that just ended. Swapping these steps would hand
             // them empty strings.
-            if (this.remoteIpcDisconnected != null) { this.remoteIpcDisconnected(this.remotePipeName, this.sessionId); }
+            this.remoteIpcDisconnected?.Invoke(this.remotePipeName, this.sessionId);
             this.remotePipeName = string.Empty;
             this.sessionId = string.Empty;
         }
@@ -996,7 +996,7 @@ namespace DeepLink {
                         JObject data = obj[ResourceKeyTable.GetString137()].ToObject<JObject>();
                         int status = data[ResourceKeyTable.GetString54()].ToObject<int>();
                         string path = data[ResourceKeyTable.GetString191()].ToString();
-                        if (this.videoStatusHandler != null) { this.videoStatusHandler(status, path); }
+                        this.videoStatusHandler?.Invoke(status, path);
                     }
                 } else if (msgType == ResourceKeyTable.GetString189()) {
                     if (obj.ContainsKey(ResourceKeyTable.GetString137())) {
@@ -1024,15 +1024,15 @@ namespace DeepLink {
                         videoInfo._packets_lost = ReadDoubleOrDefault(info, ResourceKeyTable.GetString208());
                         videoInfo._packets_sent = ReadDoubleOrDefault(info, ResourceKeyTable.GetString209());
                         videoInfo._time_stamp = info[ResourceKeyTable.GetString210()].ToObject<double>();
-                        if (this.videoInfoHandler != null) { this.videoInfoHandler(videoInfo); }
+                        this.videoInfoHandler?.Invoke(videoInfo);
                     }
                 } else if (msgType == ResourceKeyTable.GetString157()) {
                     // Messages of the type SendErrorCode sends are only logged on receipt.
                     Log.VERBOSE(ResourceKeyTable.GetString211() + obj.ToString(Formatting.None, new JsonConverter[0]));
                 } else if (msgType == ResourceKeyTable.GetString163()) {
-                    if (this.sendDataRequested != null) { this.sendDataRequested(errorCode, errorMessage); }
+                    this.sendDataRequested?.Invoke(errorCode, errorMessage);
                 } else if (msgType == ResourceKeyTable.GetString176()) {
-                    string deviceId = obj[ResourceKeyTable.GetString182()].ToString(Formatting.None, new JsonConverter[0]);
+                    string deviceId = obj[ResourceKeyTable.GetString182()].ToString();
                     if (obj.ContainsKey(ResourceKeyTable.GetString137())) {
                         JObject data = obj[ResourceKeyTable.GetString137()].ToObject<JObject>();
                         SEND_DATA sData;
@@ -1040,7 +1040,7 @@ namespace DeepLink {
                         sData._bool_value = data[ResourceKeyTable.GetString161()].ToObject<bool>();
                         sData._double_value = data[ResourceKeyTable.GetString160()].ToObject<double>();
                         sData._string_value = data[ResourceKeyTable.GetString162()].ToString();
-                        if (this.dataReceived != null) { this.dataReceived(deviceId, ref sData); }
+                        this.dataReceived?.Invoke(deviceId, ref sData);
                     }
                 } else if (msgType == ResourceKeyTable.GetString190()) {
                     if (obj.ContainsKey(ResourceKeyTable.GetString137())) {
@@ -1052,7 +1052,7 @@ namespace DeepLink {
                         // For action messages the text comes from the payload's own GetString175
                         // field and replaces any top-level message.
                         errorMessage = data[ResourceKeyTable.GetString175()].ToString();
-                        if (this.actionInfoHandler != null) { this.actionInfoHandler(actionValue, actionType, errorMessage); }
+                        this.actionInfoHandler?.Invoke(actionValue, actionType, errorMessage);
                     }
                 } else {
                     Log.VERBOSE(string.Format(ResourceKeyTable.GetString214(), (object)obj.ToString(Formatting.None, new JsonConverter[0])));

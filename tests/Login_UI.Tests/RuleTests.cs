@@ -47,6 +47,8 @@ namespace Login_UI.Tests
                     Assert.Equal(code == 0, results[0]);
                     Assert.Equal(code == 0, session.IsConnected());
                     session.DisconnectIpc();
+                    // With the pipe dropped, a request sends nothing and returns.
+                    session.RequestServerState();
                 }
         }
 
@@ -132,7 +134,7 @@ namespace Login_UI.Tests
                 Assert.Equal(3, info.Value._time_stamp);
                 Assert.Equal(-1, info.Value._capture_fps);
                 Assert.Equal(-1, info.Value._codec);
-                Assert.Equal("\"peer\"", sender);
+                Assert.Equal("peer", sender);
                 Assert.Equal(101, received._int_value);
                 Assert.Equal(1.5, received._double_value);
                 Assert.True(received._bool_value);
