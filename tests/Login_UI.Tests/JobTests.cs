@@ -77,6 +77,16 @@ namespace Login_UI.Tests
         }
 
         [Fact]
+        public void Job02_a_page_that_cannot_load_disconnects_and_ends()
+        {
+            using (App app = new App(new Dictionary<string, object> { { ResourceKeyTable.GetString20(), null } }))
+            {
+                Assert.True(app.ended());
+                T.wait_until(() => app.service.Ended, 5000, "pipe closed");
+            }
+        }
+
+        [Fact]
         public void Job03_local_auth_passed_asks_device_info_and_accepts_control()
         {
             using (App app = new App().loaded())
@@ -317,6 +327,8 @@ namespace Login_UI.Tests
                 Assert.True(app.ended());
                 T.wait_until(() => app.service.Ended, 5000, "pipe closed");
                 Assert.Contains(ResourceKeyTable.GetString83(), app.log());
+                // The background loop ends with the closed form.
+                typeof(Form_Login).GetMethod("delay_check", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app.form, new object[] { new string[3] });
             }
         }
 
