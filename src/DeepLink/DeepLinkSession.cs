@@ -508,12 +508,12 @@ namespace DeepLink {
             // do not register them twice.
             if (this.localPipe == null) {
                 this.localPipe = new PipeConnection();
-                this.localPipe.A(new PIPE_Connection_EventHandler(this.OnLocalPipeConnected));
-                this.localPipe.B(new PIPE_Connection_EventHandler(this.OnLocalPipeDisconnected));
-                this.localPipe.A(new PIPE_Message_EventHandler(this.OnLocalPipeMessage));
+                this.localPipe.AddConnected(new PIPE_Connection_EventHandler(this.OnLocalPipeConnected));
+                this.localPipe.AddDisconnected(new PIPE_Connection_EventHandler(this.OnLocalPipeDisconnected));
+                this.localPipe.AddReceived(new PIPE_Message_EventHandler(this.OnLocalPipeMessage));
             }
             // A false result keeps the pipe instance and its handlers for the next attempt.
-            if (!this.localPipe.A(pipeName, 3000)) {
+            if (!this.localPipe.Connect(pipeName, 3000)) {
                 Log.WARN(ResourceKeyTable.GetString127());
                 return false;
             }
@@ -529,12 +529,12 @@ namespace DeepLink {
         /// ConnectIpc builds a fresh local pipe and attaches its handlers again.
         /// </summary>
         public void DisconnectIpc() {
-            if ((this.remotePipe != null) && (this.remotePipe.A())) {
-                this.remotePipe.a();
+            if ((this.remotePipe != null) && (this.remotePipe.IsConnected())) {
+                this.remotePipe.Close();
             }
             this.remotePipe = null;
-            if ((this.localPipe != null) && (this.localPipe.A())) {
-                this.localPipe.a();
+            if ((this.localPipe != null) && (this.localPipe.IsConnected())) {
+                this.localPipe.Close();
             }
             this.connected = false;
             this.localPipe = null;
@@ -549,33 +549,33 @@ namespace DeepLink {
                 Log.WARN(ResourceKeyTable.GetString129());
                 return false;
             } else {
-                if ((this.remotePipe != null) && (this.remotePipe.A())) {
-                    this.remotePipe.a();
+                if ((this.remotePipe != null) && (this.remotePipe.IsConnected())) {
+                    this.remotePipe.Close();
                 }
                 this.remotePipe = null;
                 this.remotePipe = new PipeConnection();
-                this.remotePipe.A(new PIPE_Connection_EventHandler(this.OnRemotePipeConnected));
-                this.remotePipe.B(new PIPE_Connection_EventHandler(this.OnRemotePipeDisconnected));
-                this.remotePipe.A(new PIPE_Message_EventHandler(this.OnRemotePipeMessage));
-                if (this.remotePipe.A(pipeName, 3000)) {
+                this.remotePipe.AddConnected(new PIPE_Connection_EventHandler(this.OnRemotePipeConnected));
+                this.remotePipe.AddDisconnected(new PIPE_Connection_EventHandler(this.OnRemotePipeDisconnected));
+                this.remotePipe.AddReceived(new PIPE_Message_EventHandler(this.OnRemotePipeMessage));
+                if (this.remotePipe.Connect(pipeName, 3000)) {
                     return true;
                 }
                 Log.ERROR(ResourceKeyTable.GetString130());
-                this.remotePipe.a();
+                this.remotePipe.Close();
                 return false;
             }
         }
 
         /// <summary>
-        /// Requires both values to be nonempty and localPipe.A() to be true. The reply to this
-        /// message is what sets connected.
+        /// Requires both values to be nonempty and localPipe.IsConnected() to be true. The reply to
+        /// this message is what sets connected.
         /// </summary>
         private bool SendDeviceInfo(string deviceName, string deviceId) {
             if (string.IsNullOrEmpty(deviceName) || string.IsNullOrEmpty(deviceId)) {
                 Log.WARN(ResourceKeyTable.GetString131());
                 return false;
             }
-            if ((this.localPipe == null) || (!this.localPipe.A())) {
+            if ((this.localPipe == null) || (!this.localPipe.IsConnected())) {
                 Log.ERROR(ResourceKeyTable.GetString132());
                 return false;
             }
@@ -588,7 +588,7 @@ namespace DeepLink {
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString136());
             obj.Add(ResourceKeyTable.GetString137(), (JToken)bm);
             var str = obj.ToString(Formatting.None, new JsonConverter[0]);
-            this.localPipe.A(str);
+            this.localPipe.Send(str);
             Log.VERBOSE(ResourceKeyTable.GetString138());
             return true;
         }
@@ -602,7 +602,7 @@ namespace DeepLink {
             } else {
                 // Until the handshake has set connected, nothing is sent and the session key is
                 // not stored.
-                if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
+                if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
                 var obj = new JObject();
                 obj.Add(ResourceKeyTable.GetString140(), (JToken)privateKey);
                 obj.Add(ResourceKeyTable.GetString141(), (JToken)remoteId);
@@ -612,7 +612,7 @@ namespace DeepLink {
                 jo.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString144());
                 jo.Add(ResourceKeyTable.GetString137(), (JToken)obj);
                 var str = jo.ToString(Formatting.None, new JsonConverter[0]);
-                this.localPipe.A(str);
+                this.localPipe.Send(str);
                 // The key is stored only after the request is written. SendSessionStop falls back
                 // to it, and SendDataToServer tags outgoing data with it.
                 this.sessionId = privateKey;
@@ -628,27 +628,27 @@ namespace DeepLink {
             string privateKey = this.sessionId;
             if (!string.IsNullOrEmpty(key)) { privateKey = key; }
             if (string.IsNullOrEmpty(privateKey)) { return; }
-            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString140(), (JToken)privateKey);
             var jo = new JObject();
             jo.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString146());
             jo.Add(ResourceKeyTable.GetString137(), (JToken)obj);
             var str = jo.ToString(Formatting.None, new JsonConverter[0]);
-            this.localPipe.A(str);
+            this.localPipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString147(), (object)str));
         }
 
         public void SendRemoteStatus(string key) {
             if (string.IsNullOrEmpty(key)) { return; }
-            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
             jo.Add(ResourceKeyTable.GetString140(), (JToken)key);
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString148());
             obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
             var str = obj.ToString(Formatting.None, new JsonConverter[0]);
-            this.localPipe.A(str);
+            this.localPipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString149(), (object)str));
         }
 
@@ -657,14 +657,14 @@ namespace DeepLink {
         /// under the GetString36 key.
         /// </summary>
         public void SendRemoteControlled(bool accept) {
-            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
             jo.Add(ResourceKeyTable.GetString36(), (JToken)(accept ? ResourceKeyTable.GetString151() : ResourceKeyTable.GetString150()));
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString152());
             obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
             var str = obj.ToString(Formatting.None, new JsonConverter[0]);
-            this.localPipe.A(str);
+            this.localPipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString153(), (object)str));
         }
 
@@ -673,13 +673,13 @@ namespace DeepLink {
         /// every other message. The answer arrives as a GetString154 message.
         /// </summary>
         public void RequestPromptState() {
-            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString154());
             obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
             var str = obj.ToString(Formatting.None, new JsonConverter[0]);
-            this.localPipe.A(str);
+            this.localPipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString155(), (object)str));
         }
 
@@ -689,7 +689,7 @@ namespace DeepLink {
         /// </summary>
         public void SendErrorCode(int code, string value) {
             if (code < 257 || code > 261 || string.IsNullOrEmpty(value)) { return; }
-            if ((this.remotePipe == null) || (!this.remotePipe.A())) { return; }
+            if ((this.remotePipe == null) || (!this.remotePipe.IsConnected())) { return; }
             var jo = new JObject();
             jo.Add(ResourceKeyTable.GetString156(), (JToken)code);
             jo.Add(ResourceKeyTable.GetString36(), (JToken)value);
@@ -697,7 +697,7 @@ namespace DeepLink {
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString157());
             obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
             var str = obj.ToString(Formatting.None, new JsonConverter[0]);
-            this.remotePipe.A(str);
+            this.remotePipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString158(), (object)str));
         }
 
@@ -706,7 +706,7 @@ namespace DeepLink {
         /// request. The struct is passed by ref but only read.
         /// </summary>
         public void SendDataToServer(ref SEND_DATA data) {
-            if ((this.remotePipe == null) || (!this.remotePipe.A())) { return; }
+            if ((this.remotePipe == null) || (!this.remotePipe.IsConnected())) { return; }
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString159(), (JToken)data._int_value);
             obj.Add(ResourceKeyTable.GetString160(), (JToken)data._double_value);
@@ -717,7 +717,7 @@ namespace DeepLink {
             obj2.Add(ResourceKeyTable.GetString164(), (JToken)this.SessionId());
             obj2.Add(ResourceKeyTable.GetString137(), (JToken)obj);
             var str = obj2.ToString(Formatting.None, new JsonConverter[0]);
-            this.remotePipe.A(str);
+            this.remotePipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString165(), (object)str));
         }
 
@@ -727,7 +727,7 @@ namespace DeepLink {
         /// replies of that type from either pipe raise sendDataRequested.
         /// </summary>
         public void SendDataToPeer(ref SEND_DATA data) {
-            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString159(), (JToken)data._int_value);
             obj.Add(ResourceKeyTable.GetString160(), (JToken)data._double_value);
@@ -738,7 +738,7 @@ namespace DeepLink {
             obj2.Add(ResourceKeyTable.GetString164(), (JToken)this.RemoteSessionId());
             obj2.Add(ResourceKeyTable.GetString137(), (JToken)obj);
             var str = obj2.ToString(Formatting.None, new JsonConverter[0]);
-            this.localPipe.A(str);
+            this.localPipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString166(), (object)str));
         }
 
@@ -746,13 +746,13 @@ namespace DeepLink {
         /// Answered by a GetString167 message whose version string goes to versionInfoReceived.
         /// </summary>
         public void RequestVideoStatus() {
-            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString167());
             obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
             var str = obj.ToString(Formatting.None, new JsonConverter[0]);
-            this.localPipe.A(str);
+            this.localPipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString168(), (object)str));
         }
 
@@ -761,13 +761,13 @@ namespace DeepLink {
         /// arrive as GetString180.
         /// </summary>
         public void RequestServerState() {
-            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString169());
             obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
             var str = obj.ToString(Formatting.None, new JsonConverter[0]);
-            this.localPipe.A(str);
+            this.localPipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString170(), (object)str));
         }
 
@@ -775,13 +775,13 @@ namespace DeepLink {
         /// Answered by a GetString171 message, which reaches localDeviceInfoReceived even on error.
         /// </summary>
         public void RequestLocalDeviceInfo() {
-            if ((this.localPipe == null) || !this.localPipe.A() || !this.connected) { return; }
+            if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString171());
             obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
             var str = obj.ToString(Formatting.None, new JsonConverter[0]);
-            this.localPipe.A(str);
+            this.localPipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString172(), (object)str));
         }
 
@@ -852,10 +852,10 @@ namespace DeepLink {
                     this.remoteConnected?.Invoke(errorCode, errorMessage);
                 } else if (msgType == ResourceKeyTable.GetString146()) {
                     // The session-stop reply drops the remote pipe built by ConnectAuth when
-                    // remotePipe.A() is true. The field stays null until the next successful
-                    // control reply.
-                    if ((this.remotePipe != null) && this.remotePipe.A()) {
-                        this.remotePipe.a();
+                    // remotePipe.IsConnected() is true. The field stays null until the next
+                    // successful control reply.
+                    if ((this.remotePipe != null) && this.remotePipe.IsConnected()) {
+                        this.remotePipe.Close();
                         this.remotePipe = null;
                     }
                 } else if (msgType == ResourceKeyTable.GetString177()) {

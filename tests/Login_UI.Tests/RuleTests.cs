@@ -151,16 +151,16 @@ namespace Login_UI.Tests
                 {
                     PipeConnection pipe = new PipeConnection();
                     int ended = 0;
-                    pipe.B(() => Interlocked.Increment(ref ended));
-                    Assert.True(pipe.A(service.Name, 3000));
-                    Assert.True(pipe.A(service.Name, 3000));
+                    pipe.AddDisconnected(() => Interlocked.Increment(ref ended));
+                    Assert.True(pipe.Connect(service.Name, 3000));
+                    Assert.True(pipe.Connect(service.Name, 3000));
                     service.send("{}");
-                    if (peer_closes) service.Dispose(); else pipe.a();
+                    if (peer_closes) service.Dispose(); else pipe.Close();
                     T.wait_until(() => ended == 1);
-                    pipe.a();
+                    pipe.Close();
                     Thread.Sleep(200);
                     Assert.Equal(1, ended);
-                    Assert.False(pipe.A());
+                    Assert.False(pipe.IsConnected());
                 }
         }
 

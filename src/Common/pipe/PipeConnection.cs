@@ -9,7 +9,7 @@ namespace Common.pipe {
     /// <summary>
     /// Client end of one named pipe on this machine. Messages are UTF-8 text, one a line. A reader
     /// thread raises the message handlers for each line and the disconnected handlers once when
-    /// the pipe ends, whether the peer closed it or a() did.
+    /// the pipe ends, whether the peer closed it or Close() did.
     /// </summary>
     internal class PipeConnection {
         private PIPE_Connection_EventHandler connected;
@@ -20,19 +20,19 @@ namespace Common.pipe {
         private NamedPipeClientStream pipe;
         private StreamWriter writer;
 
-        public void A(PIPE_Connection_EventHandler handler) { connected += handler; }
+        public void AddConnected(PIPE_Connection_EventHandler handler) { connected += handler; }
 
-        public void B(PIPE_Connection_EventHandler handler) { disconnected += handler; }
+        public void AddDisconnected(PIPE_Connection_EventHandler handler) { disconnected += handler; }
 
-        public void A(PIPE_Message_EventHandler handler) { received += handler; }
+        public void AddReceived(PIPE_Message_EventHandler handler) { received += handler; }
 
         /// <summary>
         /// Connects within timeout_ms; true at once when already connected.
         /// </summary>
-        public bool A(string pipe_name, int timeout_ms) {
+        public bool Connect(string pipe_name, int timeout_ms) {
             NamedPipeClientStream stream;
             lock (sync) {
-                if (A()) { return true; }
+                if (IsConnected()) { return true; }
                 stream = new NamedPipeClientStream(".", pipe_name, PipeDirection.InOut, PipeOptions.Asynchronous);
                 try {
                     stream.Connect(timeout_ms);
@@ -51,17 +51,17 @@ namespace Common.pipe {
             return true;
         }
 
-        public bool A() {
+        public bool IsConnected() {
             NamedPipeClientStream stream = pipe;
             return stream != null && stream.IsConnected;
         }
 
-        public void a() {
+        public void Close() {
             NamedPipeClientStream stream = pipe;
             if (stream != null) { end(stream); }
         }
 
-        public void A(string message) {
+        public void Send(string message) {
             lock (sync) {
                 try {
                     if (writer != null) { writer.WriteLine(message); }
@@ -85,7 +85,7 @@ namespace Common.pipe {
                     }
                 }
             } catch (Exception) {
-                // Closed by a() or broken by the peer: both end the connection below.
+                // Closed by Close() or broken by the peer: both end the connection below.
             }
             end(stream);
         }
