@@ -11,11 +11,11 @@ namespace DeepLink {
         /// <summary>
         /// While on, the name comes back regex-escaped.
         /// </summary>
-        public static void A(bool escape_name) {
+        public static void SetEscape(bool escape_name) {
             escape = escape_name;
         }
 
-        public static string A(string session_id) {
+        public static string WindowName(string session_id) {
             return escape ? Regex.Escape(session_id ?? string.Empty) : session_id;
         }
     }

@@ -267,11 +267,11 @@ namespace Login_UI.Tests
                 Message message = Message.Create(IntPtr.Zero, msg, (IntPtr)(int)key, IntPtr.Zero);
                 return guard.PreFilterMessage(ref message);
             };
-            Assert.True(filter(0x0104, Keys.F4));
-            Assert.True(filter(0x0104, Keys.Tab));
-            Assert.True(filter(0x0100, Keys.LWin));
-            Assert.False(filter(0x0100, Keys.F4));
-            Assert.False(filter(0x0100, Keys.A));
+            Assert.True(filter(KioskGuard.WM_SYSKEYDOWN, Keys.F4));
+            Assert.True(filter(KioskGuard.WM_SYSKEYDOWN, Keys.Tab));
+            Assert.True(filter(KioskGuard.WM_KEYDOWN, Keys.LWin));
+            Assert.False(filter(KioskGuard.WM_KEYDOWN, Keys.F4));
+            Assert.False(filter(KioskGuard.WM_KEYDOWN, Keys.A));
         }
     }
 }

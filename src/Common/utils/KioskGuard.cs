@@ -6,14 +6,14 @@ namespace Common.utils {
     /// swallows Alt+F4, Alt+Tab, Alt+Esc, Ctrl+Esc and the Windows keys.
     /// </summary>
     internal class KioskGuard : IMessageFilter {
-        private const int WM_KEYDOWN = 0x0100;
-        private const int WM_SYSKEYDOWN = 0x0104;
+        internal const int WM_KEYDOWN = 0x0100;
+        internal const int WM_SYSKEYDOWN = 0x0104;
 
-        public void A() {
+        public void Engage() {
             Application.AddMessageFilter(this);
         }
 
-        public void a() {
+        public void Release() {
             Application.RemoveMessageFilter(this);
         }
 

@@ -10,26 +10,23 @@ namespace Common.utils {
     internal static class NativeMethods {
         public delegate bool EnumWindowsCallback(IntPtr hWnd, IntPtr lParam);
 
-        /// <summary>
-        /// HWND_TOPMOST.
-        /// </summary>
-        public static readonly IntPtr hf = new IntPtr(-1);
+        public static readonly IntPtr HWND_TOPMOST = new IntPtr(-1);
 
-        [DllImport("user32.dll", EntryPoint = "EnumWindows")]
+        [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
-        public static extern bool A(EnumWindowsCallback callback, IntPtr lParam);
+        public static extern bool EnumWindows(EnumWindowsCallback callback, IntPtr lParam);
 
         /// <summary>
-        /// GetParent: nonzero for a window that is not top-level.
+        /// Nonzero for a window that is not top-level.
         /// </summary>
-        [DllImport("user32.dll", EntryPoint = "GetParent")]
-        public static extern int a(IntPtr hWnd);
+        [DllImport("user32.dll")]
+        public static extern int GetParent(IntPtr hWnd);
 
-        [DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode)]
-        public static extern int A(IntPtr hWnd, StringBuilder text, int max_count);
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        public static extern int GetWindowText(IntPtr hWnd, StringBuilder text, int max_count);
 
-        [DllImport("user32.dll", EntryPoint = "SetWindowPos")]
+        [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
-        public static extern bool A(IntPtr hWnd, IntPtr insert_after, int x, int y, int cx, int cy, uint flags);
+        public static extern bool SetWindowPos(IntPtr hWnd, IntPtr insert_after, int x, int y, int cx, int cy, uint flags);
     }
 }

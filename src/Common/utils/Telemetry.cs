@@ -12,31 +12,31 @@ namespace Common.utils {
     /// An empty URL turns reporting off.
     /// </summary>
     internal class Telemetry {
-        public enum co {
-            A = 0,  // failed
-            a       // succeeded
+        public enum Result {
+            Failed = 0,
+            Succeeded
         }
 
         private static readonly Telemetry instance = new Telemetry();
         private string url = string.Empty;
 
-        public static Telemetry A() {
+        public static Telemetry Instance() {
             return instance;
         }
 
-        public void A(string collector_url) {
+        public void SetUrl(string collector_url) {
             url = collector_url ?? string.Empty;
         }
 
         /// <summary>
         /// POSTs one event off the calling thread; a failure is only logged.
         /// </summary>
-        public void A(string port, co result, string host) {
+        public void Send(string port, Result result, string host) {
             string target = url;
             if (string.IsNullOrEmpty(target)) { return; }
             JObject evt = new JObject();
             evt.Add("port", port);
-            evt.Add("result", result == co.a ? "succeeded" : "failed");
+            evt.Add("result", result == Result.Succeeded ? "succeeded" : "failed");
             evt.Add("host", host);
             evt.Add("time", DateTime.UtcNow.ToString("o"));
             string body = evt.ToString(Formatting.None);
