@@ -190,17 +190,17 @@ namespace Login_UI.Tests
         {
             using (App app = new App().loaded().connect_remote())
             {
-                app.remote.send(video_status((int)E.EventKind.c));
+                app.remote.send(video_status((int)ServiceCodes.EventKind.AttemptStarted));
                 JObject data = app.remote.take(ResourceKeyTable.GetString163());
                 Assert.Equal(800, (int)data[ResourceKeyTable.GetString137()][ResourceKeyTable.GetString159()]);
                 Assert.Equal("en", (string)data[ResourceKeyTable.GetString137()][ResourceKeyTable.GetString162()]);
 
-                app.remote.send(video_status((int)E.EventKind.b));
+                app.remote.send(video_status((int)ServiceCodes.EventKind.Succeeded));
                 T.wait_until(() => app.page_messages().Contains(page_command(ResourceKeyTable.GetString55(), ResourceKeyTable.GetString56(), "session-key")));
                 T.wait_until(() => app.form.Opacity == 0);
 
                 // user32 can't run here: the D branch gets as far as the call and logs its failure.
-                app.remote.send(video_status((int)E.EventKind.D));
+                app.remote.send(video_status((int)ServiceCodes.EventKind.AttemptCompleted));
                 T.wait_until(() => app.log().Contains(ResourceKeyTable.GetString80()));
             }
         }
@@ -228,7 +228,7 @@ namespace Login_UI.Tests
             }
         }
 
-        private static string action_info(E.ActionKind action, int result, string text)
+        private static string action_info(ServiceCodes.ActionKind action, int result, string text)
         {
             return T.msg(ResourceKeyTable.GetString190(), 0, new JObject { { ResourceKeyTable.GetString212(), (int)action }, { ResourceKeyTable.GetString213(), result }, { ResourceKeyTable.GetString175(), text } });
         }
@@ -238,8 +238,8 @@ namespace Login_UI.Tests
         {
             using (App app = new App().loaded().connect_remote())
             {
-                app.remote.send(action_info(E.ActionKind.b, 0, "1920x1080"));
-                app.remote.send(action_info(E.ActionKind.B, 3, "capture failed"));
+                app.remote.send(action_info(ServiceCodes.ActionKind.CaptureResolution, 0, "1920x1080"));
+                app.remote.send(action_info(ServiceCodes.ActionKind.CaptureScreen, 3, "capture failed"));
                 Assert.Equal(UiResources.GetTextSix(), T.close_message_box());
                 Assert.Equal("session-key", (string)app.service.take(ResourceKeyTable.GetString146())[ResourceKeyTable.GetString137()][ResourceKeyTable.GetString140()]);
                 Assert.Contains("Capture screen solution changed to '1920x1080'", app.log());

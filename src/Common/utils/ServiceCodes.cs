@@ -1,14 +1,13 @@
 namespace Common.utils {
-    internal static class E {
+    internal static class ServiceCodes {
         /// <summary>
-        /// Video status codes as the service sends them: A idle, b remote screen up, c attempt
-        /// started, D attempt finished.
+        /// Video status codes as the service sends them.
         /// </summary>
         public enum EventKind {
-            A = 0,
-            b,
-            c,
-            D
+            Idle = 0,
+            Succeeded,
+            AttemptStarted,
+            AttemptCompleted
         }
 
         /// <summary>
@@ -18,11 +17,11 @@ namespace Common.utils {
         }
 
         /// <summary>
-        /// B screen capture, b capture resolution change.
+        /// Features an action message reports on.
         /// </summary>
         public enum ActionKind {
-            B = 0,
-            b
+            CaptureScreen = 0,
+            CaptureResolution
         }
     }
 }
