@@ -148,7 +148,7 @@ namespace Login_UI.Tests
                 form = new Form_Login(null, dev_mode);
                 // The service answers before the page has loaded, as it does outside the tests.
                 if (handshake_code == 0)
-                    try { T.wait_until(() => T.get<DeepLink.DeepLinkSession>(form, "m_datacenter_select")?.IsConnected() != false); } catch (TimeoutException) { }
+                    try { T.wait_until(() => T.get<DeepLink.DeepLinkSession>(form, "m_deeplink_session")?.IsConnected() != false); } catch (TimeoutException) { }
                 created.Set();
                 Application.Run(form);
             });
