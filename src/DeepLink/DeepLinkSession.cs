@@ -582,12 +582,12 @@ namespace DeepLink {
             // The device details go in a nested payload object, with GetString136 as the message
             // type.
             var bm = new JObject();
-            bm.Add(ResourceKeyTable.GetString133(), (JToken)deviceName);
-            bm.Add(ResourceKeyTable.GetString134(), (JToken)deviceId);
+            bm.Add(ResourceKeyTable.GetString133(), deviceName);
+            bm.Add(ResourceKeyTable.GetString134(), deviceId);
             var obj = new JObject();
-            obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString136());
-            obj.Add(ResourceKeyTable.GetString137(), (JToken)bm);
-            var str = obj.ToString(Formatting.None, new JsonConverter[0]);
+            obj.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString136());
+            obj.Add(ResourceKeyTable.GetString137(), bm);
+            var str = obj.ToString(Formatting.None);
             this.localPipe.Send(str);
             Log.VERBOSE(ResourceKeyTable.GetString138());
             return true;
@@ -604,19 +604,19 @@ namespace DeepLink {
                 // not stored.
                 if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
                 var obj = new JObject();
-                obj.Add(ResourceKeyTable.GetString140(), (JToken)privateKey);
-                obj.Add(ResourceKeyTable.GetString141(), (JToken)remoteId);
-                obj.Add(ResourceKeyTable.GetString142(), (JToken)useRelay);
-                obj.Add(ResourceKeyTable.GetString143(), (JToken)useTcp);
+                obj.Add(ResourceKeyTable.GetString140(), privateKey);
+                obj.Add(ResourceKeyTable.GetString141(), remoteId);
+                obj.Add(ResourceKeyTable.GetString142(), useRelay);
+                obj.Add(ResourceKeyTable.GetString143(), useTcp);
                 var jo = new JObject();
-                jo.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString144());
-                jo.Add(ResourceKeyTable.GetString137(), (JToken)obj);
-                var str = jo.ToString(Formatting.None, new JsonConverter[0]);
+                jo.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString144());
+                jo.Add(ResourceKeyTable.GetString137(), obj);
+                var str = jo.ToString(Formatting.None);
                 this.localPipe.Send(str);
                 // The key is stored only after the request is written. SendSessionStop falls back
                 // to it, and SendDataToServer tags outgoing data with it.
                 this.sessionId = privateKey;
-                Log.VERBOSE(string.Format(ResourceKeyTable.GetString145(), (object)str));
+                Log.VERBOSE(string.Format(ResourceKeyTable.GetString145(), str));
             }
         }
 
@@ -630,26 +630,26 @@ namespace DeepLink {
             if (string.IsNullOrEmpty(privateKey)) { return; }
             if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var obj = new JObject();
-            obj.Add(ResourceKeyTable.GetString140(), (JToken)privateKey);
+            obj.Add(ResourceKeyTable.GetString140(), privateKey);
             var jo = new JObject();
-            jo.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString146());
-            jo.Add(ResourceKeyTable.GetString137(), (JToken)obj);
-            var str = jo.ToString(Formatting.None, new JsonConverter[0]);
+            jo.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString146());
+            jo.Add(ResourceKeyTable.GetString137(), obj);
+            var str = jo.ToString(Formatting.None);
             this.localPipe.Send(str);
-            Log.VERBOSE(string.Format(ResourceKeyTable.GetString147(), (object)str));
+            Log.VERBOSE(string.Format(ResourceKeyTable.GetString147(), str));
         }
 
         public void SendRemoteStatus(string key) {
             if (string.IsNullOrEmpty(key)) { return; }
             if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
-            jo.Add(ResourceKeyTable.GetString140(), (JToken)key);
+            jo.Add(ResourceKeyTable.GetString140(), key);
             var obj = new JObject();
-            obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString148());
-            obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
-            var str = obj.ToString(Formatting.None, new JsonConverter[0]);
+            obj.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString148());
+            obj.Add(ResourceKeyTable.GetString137(), jo);
+            var str = obj.ToString(Formatting.None);
             this.localPipe.Send(str);
-            Log.VERBOSE(string.Format(ResourceKeyTable.GetString149(), (object)str));
+            Log.VERBOSE(string.Format(ResourceKeyTable.GetString149(), str));
         }
 
         /// <summary>
@@ -659,13 +659,13 @@ namespace DeepLink {
         public void SendRemoteControlled(bool accept) {
             if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
-            jo.Add(ResourceKeyTable.GetString36(), (JToken)(accept ? ResourceKeyTable.GetString151() : ResourceKeyTable.GetString150()));
+            jo.Add(ResourceKeyTable.GetString36(), accept ? ResourceKeyTable.GetString151() : ResourceKeyTable.GetString150());
             var obj = new JObject();
-            obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString152());
-            obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
-            var str = obj.ToString(Formatting.None, new JsonConverter[0]);
+            obj.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString152());
+            obj.Add(ResourceKeyTable.GetString137(), jo);
+            var str = obj.ToString(Formatting.None);
             this.localPipe.Send(str);
-            Log.VERBOSE(string.Format(ResourceKeyTable.GetString153(), (object)str));
+            Log.VERBOSE(string.Format(ResourceKeyTable.GetString153(), str));
         }
 
         /// <summary>
@@ -676,11 +676,11 @@ namespace DeepLink {
             if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
-            obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString154());
-            obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
-            var str = obj.ToString(Formatting.None, new JsonConverter[0]);
+            obj.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString154());
+            obj.Add(ResourceKeyTable.GetString137(), jo);
+            var str = obj.ToString(Formatting.None);
             this.localPipe.Send(str);
-            Log.VERBOSE(string.Format(ResourceKeyTable.GetString155(), (object)str));
+            Log.VERBOSE(string.Format(ResourceKeyTable.GetString155(), str));
         }
 
         /// <summary>
@@ -691,14 +691,14 @@ namespace DeepLink {
             if (code < 257 || code > 261 || string.IsNullOrEmpty(value)) { return; }
             if ((this.remotePipe == null) || (!this.remotePipe.IsConnected())) { return; }
             var jo = new JObject();
-            jo.Add(ResourceKeyTable.GetString156(), (JToken)code);
-            jo.Add(ResourceKeyTable.GetString36(), (JToken)value);
+            jo.Add(ResourceKeyTable.GetString156(), code);
+            jo.Add(ResourceKeyTable.GetString36(), value);
             var obj = new JObject();
-            obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString157());
-            obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
-            var str = obj.ToString(Formatting.None, new JsonConverter[0]);
+            obj.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString157());
+            obj.Add(ResourceKeyTable.GetString137(), jo);
+            var str = obj.ToString(Formatting.None);
             this.remotePipe.Send(str);
-            Log.VERBOSE(string.Format(ResourceKeyTable.GetString158(), (object)str));
+            Log.VERBOSE(string.Format(ResourceKeyTable.GetString158(), str));
         }
 
         /// <summary>
@@ -708,17 +708,17 @@ namespace DeepLink {
         public void SendDataToServer(ref SEND_DATA data) {
             if ((this.remotePipe == null) || (!this.remotePipe.IsConnected())) { return; }
             var obj = new JObject();
-            obj.Add(ResourceKeyTable.GetString159(), (JToken)data._int_value);
-            obj.Add(ResourceKeyTable.GetString160(), (JToken)data._double_value);
-            obj.Add(ResourceKeyTable.GetString161(), (JToken)data._bool_value);
-            obj.Add(ResourceKeyTable.GetString162(), (JToken)data._string_value);
+            obj.Add(ResourceKeyTable.GetString159(), data._int_value);
+            obj.Add(ResourceKeyTable.GetString160(), data._double_value);
+            obj.Add(ResourceKeyTable.GetString161(), data._bool_value);
+            obj.Add(ResourceKeyTable.GetString162(), data._string_value);
             var obj2 = new JObject();
-            obj2.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString163());
-            obj2.Add(ResourceKeyTable.GetString164(), (JToken)this.SessionId());
-            obj2.Add(ResourceKeyTable.GetString137(), (JToken)obj);
-            var str = obj2.ToString(Formatting.None, new JsonConverter[0]);
+            obj2.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString163());
+            obj2.Add(ResourceKeyTable.GetString164(), this.SessionId());
+            obj2.Add(ResourceKeyTable.GetString137(), obj);
+            var str = obj2.ToString(Formatting.None);
             this.remotePipe.Send(str);
-            Log.VERBOSE(string.Format(ResourceKeyTable.GetString165(), (object)str));
+            Log.VERBOSE(string.Format(ResourceKeyTable.GetString165(), str));
         }
 
         /// <summary>
@@ -729,17 +729,17 @@ namespace DeepLink {
         public void SendDataToPeer(ref SEND_DATA data) {
             if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var obj = new JObject();
-            obj.Add(ResourceKeyTable.GetString159(), (JToken)data._int_value);
-            obj.Add(ResourceKeyTable.GetString160(), (JToken)data._double_value);
-            obj.Add(ResourceKeyTable.GetString161(), (JToken)data._bool_value);
-            obj.Add(ResourceKeyTable.GetString162(), (JToken)data._string_value);
+            obj.Add(ResourceKeyTable.GetString159(), data._int_value);
+            obj.Add(ResourceKeyTable.GetString160(), data._double_value);
+            obj.Add(ResourceKeyTable.GetString161(), data._bool_value);
+            obj.Add(ResourceKeyTable.GetString162(), data._string_value);
             var obj2 = new JObject();
-            obj2.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString163());
-            obj2.Add(ResourceKeyTable.GetString164(), (JToken)this.RemoteSessionId());
-            obj2.Add(ResourceKeyTable.GetString137(), (JToken)obj);
-            var str = obj2.ToString(Formatting.None, new JsonConverter[0]);
+            obj2.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString163());
+            obj2.Add(ResourceKeyTable.GetString164(), this.RemoteSessionId());
+            obj2.Add(ResourceKeyTable.GetString137(), obj);
+            var str = obj2.ToString(Formatting.None);
             this.localPipe.Send(str);
-            Log.VERBOSE(string.Format(ResourceKeyTable.GetString166(), (object)str));
+            Log.VERBOSE(string.Format(ResourceKeyTable.GetString166(), str));
         }
 
         /// <summary>
@@ -749,11 +749,11 @@ namespace DeepLink {
             if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
-            obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString167());
-            obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
-            var str = obj.ToString(Formatting.None, new JsonConverter[0]);
+            obj.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString167());
+            obj.Add(ResourceKeyTable.GetString137(), jo);
+            var str = obj.ToString(Formatting.None);
             this.localPipe.Send(str);
-            Log.VERBOSE(string.Format(ResourceKeyTable.GetString168(), (object)str));
+            Log.VERBOSE(string.Format(ResourceKeyTable.GetString168(), str));
         }
 
         /// <summary>
@@ -764,11 +764,11 @@ namespace DeepLink {
             if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
-            obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString169());
-            obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
-            var str = obj.ToString(Formatting.None, new JsonConverter[0]);
+            obj.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString169());
+            obj.Add(ResourceKeyTable.GetString137(), jo);
+            var str = obj.ToString(Formatting.None);
             this.localPipe.Send(str);
-            Log.VERBOSE(string.Format(ResourceKeyTable.GetString170(), (object)str));
+            Log.VERBOSE(string.Format(ResourceKeyTable.GetString170(), str));
         }
 
         /// <summary>
@@ -778,11 +778,11 @@ namespace DeepLink {
             if ((this.localPipe == null) || !this.localPipe.IsConnected() || !this.connected) { return; }
             var jo = new JObject();
             var obj = new JObject();
-            obj.Add(ResourceKeyTable.GetString135(), (JToken)ResourceKeyTable.GetString171());
-            obj.Add(ResourceKeyTable.GetString137(), (JToken)jo);
-            var str = obj.ToString(Formatting.None, new JsonConverter[0]);
+            obj.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString171());
+            obj.Add(ResourceKeyTable.GetString137(), jo);
+            var str = obj.ToString(Formatting.None);
             this.localPipe.Send(str);
-            Log.VERBOSE(string.Format(ResourceKeyTable.GetString172(), (object)str));
+            Log.VERBOSE(string.Format(ResourceKeyTable.GetString172(), str));
         }
 
         /// <summary>
@@ -929,7 +929,7 @@ namespace DeepLink {
                     this.localDeviceInfoReceived?.Invoke(errorCode, deviceName, deviceId);
                 } else {
                     // Types not handled above are logged at verbose level and otherwise ignored.
-                    Log.VERBOSE(string.Format(ResourceKeyTable.GetString183(), (object)message));
+                    Log.VERBOSE(string.Format(ResourceKeyTable.GetString183(), message));
                 }
             } catch (JsonReaderException exception) {
                 // Text that is not valid JSON is logged and dropped.
@@ -1028,7 +1028,7 @@ namespace DeepLink {
                     }
                 } else if (msgType == ResourceKeyTable.GetString157()) {
                     // Messages of the type SendErrorCode sends are only logged on receipt.
-                    Log.VERBOSE(ResourceKeyTable.GetString211() + obj.ToString(Formatting.None, new JsonConverter[0]));
+                    Log.VERBOSE(ResourceKeyTable.GetString211() + obj.ToString(Formatting.None));
                 } else if (msgType == ResourceKeyTable.GetString163()) {
                     this.sendDataRequested?.Invoke(errorCode, errorMessage);
                 } else if (msgType == ResourceKeyTable.GetString176()) {
@@ -1055,7 +1055,7 @@ namespace DeepLink {
                         this.actionInfoHandler?.Invoke(actionValue, actionType, errorMessage);
                     }
                 } else {
-                    Log.VERBOSE(string.Format(ResourceKeyTable.GetString214(), (object)obj.ToString(Formatting.None, new JsonConverter[0])));
+                    Log.VERBOSE(string.Format(ResourceKeyTable.GetString214(), obj.ToString(Formatting.None)));
                 }
             } catch (JsonReaderException exception) {
                 Log.ERROR(ResourceKeyTable.GetString215() + exception.ToString());
