@@ -552,7 +552,6 @@ namespace DeepLink {
                 if ((this.remotePipe != null) && (this.remotePipe.IsConnected())) {
                     this.remotePipe.Close();
                 }
-                this.remotePipe = null;
                 this.remotePipe = new PipeConnection();
                 this.remotePipe.AddConnected(new PIPE_Connection_EventHandler(this.OnRemotePipeConnected));
                 this.remotePipe.AddDisconnected(new PIPE_Connection_EventHandler(this.OnRemotePipeDisconnected));
@@ -1044,11 +1043,9 @@ namespace DeepLink {
                     }
                 } else if (msgType == ResourceKeyTable.GetString190()) {
                     if (obj.ContainsKey(ResourceKeyTable.GetString137())) {
-                        int actionValue = -1;
-                        int actionType = -1;
                         JObject data = obj[ResourceKeyTable.GetString137()].ToObject<JObject>();
-                        actionValue = data[ResourceKeyTable.GetString212()].ToObject<int>();
-                        actionType = data[ResourceKeyTable.GetString213()].ToObject<int>();
+                        int actionValue = data[ResourceKeyTable.GetString212()].ToObject<int>();
+                        int actionType = data[ResourceKeyTable.GetString213()].ToObject<int>();
                         // For action messages the text comes from the payload's own GetString175
                         // field and replaces any top-level message.
                         errorMessage = data[ResourceKeyTable.GetString175()].ToString();
