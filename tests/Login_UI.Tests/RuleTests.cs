@@ -19,7 +19,7 @@ using Xunit;
 namespace Login_UI.Tests
 {
     /// <summary>
-    /// The rules, branches and error paths the jobs rest on.
+    /// The rules, branches and error paths the program rests on.
     /// </summary>
     public class RuleTests
     {

@@ -16,9 +16,9 @@ using Xunit;
 namespace Login_UI.Tests
 {
     /// <summary>
-    /// One test a job of the program, numbered as in the map of jobs.
+    /// One test for each thing the program does.
     /// </summary>
-    public class JobTests
+    public class ProgramTests
     {
         private static string page_command(string command, string key, object value)
         {
@@ -26,7 +26,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job01_start_reads_settings_logs_and_shakes_hands()
+        public void Start_reads_settings_logs_and_shakes_hands()
         {
             using (App app = new App(args: new[] { "http://localhost/other" }))
             {
@@ -41,7 +41,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job01_without_a_pipe_setting_the_program_ends_before_the_page()
+        public void Without_a_pipe_setting_the_program_ends_before_the_page()
         {
             using (App app = new App(new Dictionary<string, object> { { ResourceKeyTable.GetString30(), null } }, args: new string[0]))
             {
@@ -51,7 +51,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job01_without_the_service_the_cannot_connect_box_ends_the_program()
+        public void Without_the_service_the_cannot_connect_box_ends_the_program()
         {
             using (App app = new App(serve: false, args: new string[0]))
             {
@@ -61,7 +61,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job02_page_load_navigates_with_the_query_and_asks_the_service()
+        public void Page_load_navigates_with_the_query_and_asks_the_service()
         {
             using (App app = new App().loaded())
             {
@@ -77,7 +77,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job02_a_page_that_cannot_load_disconnects_and_ends()
+        public void A_page_that_cannot_load_disconnects_and_ends()
         {
             using (App app = new App(new Dictionary<string, object> { { ResourceKeyTable.GetString20(), null } }))
             {
@@ -87,7 +87,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job03_local_auth_passed_asks_device_info_and_accepts_control()
+        public void Local_auth_passed_asks_device_info_and_accepts_control()
         {
             using (App app = new App().loaded())
             {
@@ -98,7 +98,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job03_local_auth_refused_shows_the_error_and_ends()
+        public void Local_auth_refused_shows_the_error_and_ends()
         {
             using (App app = new App(handshake_code: 5))
             {
@@ -116,7 +116,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job04_device_info_and_server_state_post_the_mode_to_the_page()
+        public void Device_info_and_server_state_post_the_mode_to_the_page()
         {
             using (App app = new App().loaded())
             {
@@ -128,7 +128,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job05_version_reply_reaches_the_page()
+        public void Version_reply_reaches_the_page()
         {
             using (App app = new App().loaded())
             {
@@ -138,7 +138,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job06_the_page_starts_a_remote_session_on_the_named_pipe()
+        public void The_page_starts_a_remote_session_on_the_named_pipe()
         {
             using (App app = new App().loaded().connect_remote("host-a"))
             {
@@ -150,7 +150,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job07_remote_pipe_up_opens_stats_reports_success_and_clears_codes()
+        public void Remote_pipe_up_opens_stats_reports_success_and_clears_codes()
         {
             using (Collector collector = new Collector())
             using (App app = new App(new Dictionary<string, object> { { ResourceKeyTable.GetString29(), 1 }, { ResourceKeyTable.GetString28(), collector.Url } }).loaded().connect_remote())
@@ -167,7 +167,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job08_remote_pipe_down_reports_failure_and_redirects_to_waiting()
+        public void Remote_pipe_down_reports_failure_and_redirects_to_waiting()
         {
             using (Collector collector = new Collector())
             using (App app = new App(new Dictionary<string, object> { { ResourceKeyTable.GetString28(), collector.Url } }).loaded().connect_remote())
@@ -186,7 +186,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job09_video_status_b_c_and_D()
+        public void Video_status_succeeded_attempt_started_and_completed()
         {
             using (App app = new App().loaded().connect_remote())
             {
@@ -206,7 +206,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job10_video_statistics_become_csv_rows()
+        public void Video_statistics_become_csv_rows()
         {
             using (App app = new App(new Dictionary<string, object> { { ResourceKeyTable.GetString29(), 1 } }).loaded().connect_remote())
             {
@@ -234,7 +234,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job11_failed_capture_shows_the_error_and_stops_the_session()
+        public void Failed_capture_shows_the_error_and_stops_the_session()
         {
             using (App app = new App().loaded().connect_remote())
             {
@@ -247,7 +247,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job12_data_101_sends_the_error_code()
+        public void Data_101_sends_the_error_code()
         {
             using (App app = new App().loaded().connect_remote())
             {
@@ -268,7 +268,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job13_server_state_14_stops_the_session_and_others_are_logged()
+        public void Server_state_14_stops_the_session_and_others_are_logged()
         {
             using (App app = new App().loaded().connect_remote())
             {
@@ -282,7 +282,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job14_the_page_changes_the_language()
+        public void The_page_changes_the_language()
         {
             using (App app = new App().loaded())
             {
@@ -298,7 +298,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job15_background_loop_redirects_and_reconnects()
+        public void Background_loop_redirects_and_reconnects()
         {
             using (App app = new App().loaded().connect_remote())
             {
@@ -314,7 +314,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job16_closing_fullscreen_asks_the_password()
+        public void Closing_fullscreen_asks_the_password()
         {
             using (App app = new App(new Dictionary<string, object> { { ResourceKeyTable.GetString34(), 1 } }).loaded())
             {
@@ -333,7 +333,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job17_exit_menu_asks_the_password_then_closes()
+        public void Exit_menu_asks_the_password_then_closes()
         {
             using (App app = new App().loaded())
             {
@@ -345,7 +345,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job18_the_window_follows_a_drag()
+        public void The_window_follows_a_drag()
         {
             using (App app = new App().loaded())
             {
@@ -363,7 +363,7 @@ namespace Login_UI.Tests
         }
 
         [Fact]
-        public void Job19_fullscreen_is_a_kiosk()
+        public void Fullscreen_is_a_kiosk()
         {
             using (App app = new App(new Dictionary<string, object> { { ResourceKeyTable.GetString34(), 1 } }).loaded())
             {
