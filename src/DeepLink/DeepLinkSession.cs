@@ -580,12 +580,12 @@ namespace DeepLink {
             }
             // The device details go in a nested payload object, with GetString136 as the message
             // type.
-            var bm = new JObject();
-            bm.Add(ResourceKeyTable.GetString133(), deviceName);
-            bm.Add(ResourceKeyTable.GetString134(), deviceId);
+            var payload = new JObject();
+            payload.Add(ResourceKeyTable.GetString133(), deviceName);
+            payload.Add(ResourceKeyTable.GetString134(), deviceId);
             var obj = new JObject();
             obj.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString136());
-            obj.Add(ResourceKeyTable.GetString137(), bm);
+            obj.Add(ResourceKeyTable.GetString137(), payload);
             var str = obj.ToString(Formatting.None);
             this.localPipe.Send(str);
             Log.VERBOSE(ResourceKeyTable.GetString138());
@@ -711,11 +711,11 @@ namespace DeepLink {
             obj.Add(ResourceKeyTable.GetString160(), data._double_value);
             obj.Add(ResourceKeyTable.GetString161(), data._bool_value);
             obj.Add(ResourceKeyTable.GetString162(), data._string_value);
-            var obj2 = new JObject();
-            obj2.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString163());
-            obj2.Add(ResourceKeyTable.GetString164(), this.SessionId());
-            obj2.Add(ResourceKeyTable.GetString137(), obj);
-            var str = obj2.ToString(Formatting.None);
+            var message = new JObject();
+            message.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString163());
+            message.Add(ResourceKeyTable.GetString164(), this.SessionId());
+            message.Add(ResourceKeyTable.GetString137(), obj);
+            var str = message.ToString(Formatting.None);
             this.remotePipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString165(), str));
         }
@@ -732,11 +732,11 @@ namespace DeepLink {
             obj.Add(ResourceKeyTable.GetString160(), data._double_value);
             obj.Add(ResourceKeyTable.GetString161(), data._bool_value);
             obj.Add(ResourceKeyTable.GetString162(), data._string_value);
-            var obj2 = new JObject();
-            obj2.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString163());
-            obj2.Add(ResourceKeyTable.GetString164(), this.RemoteSessionId());
-            obj2.Add(ResourceKeyTable.GetString137(), obj);
-            var str = obj2.ToString(Formatting.None);
+            var message = new JObject();
+            message.Add(ResourceKeyTable.GetString135(), ResourceKeyTable.GetString163());
+            message.Add(ResourceKeyTable.GetString164(), this.RemoteSessionId());
+            message.Add(ResourceKeyTable.GetString137(), obj);
+            var str = message.ToString(Formatting.None);
             this.localPipe.Send(str);
             Log.VERBOSE(string.Format(ResourceKeyTable.GetString166(), str));
         }
