@@ -55,7 +55,7 @@ namespace Login_UI.Tests
                 {
                     JObject message = JObject.Parse(line);
                     if (handshake_code.HasValue && (string)message[ResourceKeyTable.GetString135()] == ResourceKeyTable.GetString136())
-                        send(T.msg(ResourceKeyTable.GetString136(), handshake_code));
+                        send(Helpers.msg(ResourceKeyTable.GetString136(), handshake_code));
                     lock (received) received.Add(message);
                 }
             }
@@ -69,7 +69,7 @@ namespace Login_UI.Tests
         public JObject take(string type, int timeout_ms = 5000)
         {
             JObject found = null;
-            T.wait_until(() =>
+            Helpers.wait_until(() =>
             {
                 lock (received)
                 {
@@ -88,7 +88,7 @@ namespace Login_UI.Tests
 
         public void send(string json)
         {
-            T.wait_until(() => writer != null, 5000, "client on " + Name);
+            Helpers.wait_until(() => writer != null, 5000, "client on " + Name);
             lock (pipe) writer.WriteLine(json);
         }
 
@@ -123,11 +123,11 @@ namespace Login_UI.Tests
                 { ResourceKeyTable.GetString20(), Url },
                 { ResourceKeyTable.GetString21(), 0 },
                 { ResourceKeyTable.GetString22(), dir },
-                { ResourceKeyTable.GetString30(), T.encrypt(pipe_name) },
-                { ResourceKeyTable.GetString31(), T.encrypt("device-name") },
-                { ResourceKeyTable.GetString32(), T.encrypt("device-id") },
+                { ResourceKeyTable.GetString30(), Helpers.encrypt(pipe_name) },
+                { ResourceKeyTable.GetString31(), Helpers.encrypt("device-name") },
+                { ResourceKeyTable.GetString32(), Helpers.encrypt("device-id") },
                 { ResourceKeyTable.GetString267(), Path.Combine(dir, "webview") },
-                { "ExitPassword", T.encrypt("secret") },
+                { "ExitPassword", Helpers.encrypt("secret") },
             };
             foreach (KeyValuePair<string, object> pair in settings ?? new Dictionary<string, object>())
                 values[pair.Key] = pair.Value;
@@ -135,7 +135,7 @@ namespace Login_UI.Tests
                 foreach (KeyValuePair<string, object> pair in values.Where(pair => pair.Value != null))
                     key.SetValue(pair.Key, pair.Value);
 
-            List<Form> before = T.open_forms();
+            List<Form> before = Helpers.open_forms();
             if (serve)
                 service = new PipeServer(pipe_name, handshake_code);
             thread = new Thread(() =>
@@ -148,7 +148,7 @@ namespace Login_UI.Tests
                 form = new Form_Login(null, dev_mode);
                 // The service answers before the page has loaded, as it does outside the tests.
                 if (handshake_code == 0)
-                    try { T.wait_until(() => T.get<DeepLink.DeepLinkSession>(form, "m_deeplink_session")?.IsConnected() != false); } catch (TimeoutException) { }
+                    try { Helpers.wait_until(() => Helpers.get<DeepLink.DeepLinkSession>(form, "m_deeplink_session")?.IsConnected() != false); } catch (TimeoutException) { }
                 created.Set();
                 Application.Run(form);
             });
@@ -158,11 +158,11 @@ namespace Login_UI.Tests
             if (args == null)
                 created.WaitOne(10000);
             else
-                T.wait_until(() => (form = T.open_forms().OfType<Form_Login>().Except(before.OfType<Form_Login>()).FirstOrDefault()) != null
-                    || !thread.IsAlive || T.open_forms().Any(box => box.GetType().Name == "MessageBoxForm"), 10000, "form");
+                Helpers.wait_until(() => (form = Helpers.open_forms().OfType<Form_Login>().Except(before.OfType<Form_Login>()).FirstOrDefault()) != null
+                    || !thread.IsAlive || Helpers.open_forms().Any(box => box.GetType().Name == "MessageBoxForm"), 10000, "form");
         }
 
-        public WebView2 web_view => T.get<WebView2>(form, "webView2");
+        public WebView2 web_view => Helpers.get<WebView2>(form, "webView2");
 
         public List<string> page_messages()
         {
@@ -191,13 +191,13 @@ namespace Login_UI.Tests
             control = service.take(ResourceKeyTable.GetString144())[ResourceKeyTable.GetString137()].ToObject<JObject>();
             remote = new PipeServer(service.Name + "_remote");
             JObject data = new JObject { { ResourceKeyTable.GetString181(), remote.Name } };
-            service.send(T.msg(ResourceKeyTable.GetString144(), 0, data, host));
+            service.send(Helpers.msg(ResourceKeyTable.GetString144(), 0, data, host));
             return this;
         }
 
         public Common.js_bridge.JS_Bridge bridge => (Common.js_bridge.JS_Bridge)web_view.CoreWebView2.HostObjects["bridge"];
 
-        public string log() => T.read(Path.Combine(dir, ResourceKeyTable.GetString24()));
+        public string log() => Helpers.read(Path.Combine(dir, ResourceKeyTable.GetString24()));
 
         public bool ended(int timeout_ms = 10000) => thread.Join(timeout_ms);
 
@@ -205,7 +205,7 @@ namespace Login_UI.Tests
         {
             if (thread.IsAlive && form != null && form.IsHandleCreated && !form.IsDisposed)
             {
-                T.set(form, "m_launch_mode", 0);
+                Helpers.set(form, "m_launch_mode", 0);
                 form.BeginInvoke(new Action(form.Close));
             }
             thread.Join(form != null && form.IsDisposed ? 500 : 10000);
@@ -215,12 +215,12 @@ namespace Login_UI.Tests
             // next program's Application.Exit would stumble on it.
             MethodInfo remove = typeof(FormCollection).GetMethod("Remove", BindingFlags.NonPublic | BindingFlags.Instance);
             lock (Application.OpenForms)
-                foreach (Form closed in T.open_forms().Where(open => open.IsDisposed))
+                foreach (Form closed in Helpers.open_forms().Where(open => open.IsDisposed))
                     remove.Invoke(Application.OpenForms, new object[] { closed });
         }
     }
 
-    internal static class T
+    internal static class Helpers
     {
         public static void wait_until(Func<bool> condition, int timeout_ms = 5000, string what = "condition")
         {

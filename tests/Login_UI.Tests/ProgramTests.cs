@@ -33,7 +33,7 @@ namespace Login_UI.Tests
                 JObject handshake = app.service.take(ResourceKeyTable.GetString136())[ResourceKeyTable.GetString137()].ToObject<JObject>();
                 Assert.Equal("device-name", (string)handshake[ResourceKeyTable.GetString133()]);
                 Assert.Equal("device-id", (string)handshake[ResourceKeyTable.GetString134()]);
-                T.wait_until(() => app.web_view.Source != null);
+                Helpers.wait_until(() => app.web_view.Source != null);
                 Assert.StartsWith("http://localhost/other", app.web_view.Source.ToString());
                 Assert.Contains(ResourceKeyTable.GetString26(), app.log());
                 Assert.Equal(FormBorderStyle.Fixed3D, app.form.FormBorderStyle);
@@ -55,7 +55,7 @@ namespace Login_UI.Tests
         {
             using (App app = new App(serve: false, args: new string[0]))
             {
-                Assert.Equal($"{UiResources.GetTextSix()} - {Form_Login._product_name}", T.close_message_box());
+                Assert.Equal($"{UiResources.GetTextSix()} - {Form_Login._product_name}", Helpers.close_message_box());
                 Assert.True(app.ended());
             }
         }
@@ -82,7 +82,7 @@ namespace Login_UI.Tests
             using (App app = new App(new Dictionary<string, object> { { ResourceKeyTable.GetString20(), null } }))
             {
                 Assert.True(app.ended());
-                T.wait_until(() => app.service.Ended, 5000, "pipe closed");
+                Helpers.wait_until(() => app.service.Ended, 5000, "pipe closed");
             }
         }
 
@@ -104,13 +104,13 @@ namespace Login_UI.Tests
             {
                 // Answered once the form is listed, as a user's click would be: Application.Exit
                 // closes the listed forms, and Mono lists a form only after it became visible.
-                T.wait_until(() => T.open_forms().Contains(app.form));
-                Assert.Equal(UiResources.GetTextSix(), T.close_message_box());
+                Helpers.wait_until(() => Helpers.open_forms().Contains(app.form));
+                Assert.Equal(UiResources.GetTextSix(), Helpers.close_message_box());
                 // Application.Exit from the pipe thread closes the window; a second program run in
                 // the same Mono process may keep its UI thread alive after that, so the close is
                 // what is checked.
-                T.wait_until(() => app.log().Contains(ResourceKeyTable.GetString83()));
-                T.wait_until(() => app.service.Ended, 5000, "pipe closed");
+                Helpers.wait_until(() => app.log().Contains(ResourceKeyTable.GetString83()));
+                Helpers.wait_until(() => app.service.Ended, 5000, "pipe closed");
                 Assert.False(app.service.has(ResourceKeyTable.GetString171()));
             }
         }
@@ -120,9 +120,9 @@ namespace Login_UI.Tests
         {
             using (App app = new App().loaded())
             {
-                app.service.send(T.msg(ResourceKeyTable.GetString171(), 0, new JObject { { ResourceKeyTable.GetString56(), "n" }, { ResourceKeyTable.GetString141(), "i" } }));
-                app.service.send(T.msg(ResourceKeyTable.GetString169(), 0, new JObject { { ResourceKeyTable.GetString74(), 2 } }));
-                T.wait_until(() => app.page_messages().Contains(page_command(ResourceKeyTable.GetString73(), ResourceKeyTable.GetString74(), 2)));
+                app.service.send(Helpers.msg(ResourceKeyTable.GetString171(), 0, new JObject { { ResourceKeyTable.GetString56(), "n" }, { ResourceKeyTable.GetString141(), "i" } }));
+                app.service.send(Helpers.msg(ResourceKeyTable.GetString169(), 0, new JObject { { ResourceKeyTable.GetString74(), 2 } }));
+                Helpers.wait_until(() => app.page_messages().Contains(page_command(ResourceKeyTable.GetString73(), ResourceKeyTable.GetString74(), 2)));
                 Assert.Contains(page_command(ResourceKeyTable.GetString73(), ResourceKeyTable.GetString74(), 0), app.page_messages());
             }
         }
@@ -132,8 +132,8 @@ namespace Login_UI.Tests
         {
             using (App app = new App().loaded())
             {
-                app.service.send(T.msg(ResourceKeyTable.GetString167(), 0, new JObject { { ResourceKeyTable.GetString68(), "4.5.6" } }));
-                T.wait_until(() => app.page_messages().Contains(page_command(ResourceKeyTable.GetString67(), ResourceKeyTable.GetString68(), "4.5.6")));
+                app.service.send(Helpers.msg(ResourceKeyTable.GetString167(), 0, new JObject { { ResourceKeyTable.GetString68(), "4.5.6" } }));
+                Helpers.wait_until(() => app.page_messages().Contains(page_command(ResourceKeyTable.GetString67(), ResourceKeyTable.GetString68(), "4.5.6")));
             }
         }
 
@@ -143,7 +143,7 @@ namespace Login_UI.Tests
             using (App app = new App().loaded().connect_remote("host-a"))
             {
                 app.remote.take(ResourceKeyTable.GetString157());
-                T.wait_until(() => T.get<string>(app.form, "m_remote_host_name") == "host-a");
+                Helpers.wait_until(() => Helpers.get<string>(app.form, "m_remote_host_name") == "host-a");
                 Assert.Equal("session-key", (string)app.control[ResourceKeyTable.GetString140()]);
                 Assert.Equal("remote-id", (string)app.control[ResourceKeyTable.GetString141()]);
             }
@@ -161,7 +161,7 @@ namespace Login_UI.Tests
                     return (int)data[ResourceKeyTable.GetString156()];
                 }).ToList();
                 Assert.Equal(new[] { 257, 259, 260, 261 }, codes.OrderBy(code => code));
-                T.wait_until(() => collector.has("succeeded"));
+                Helpers.wait_until(() => collector.has("succeeded"));
                 Assert.Single(Directory.GetFiles(Path.Combine(app.dir, string.Format(ResourceKeyTable.GetString46(), Form_Login._product_name))));
             }
         }
@@ -174,15 +174,15 @@ namespace Login_UI.Tests
             {
                 app.remote.take(ResourceKeyTable.GetString157());
                 app.remote.Dispose();
-                T.wait_until(() => collector.has("failed"));
+                Helpers.wait_until(() => collector.has("failed"));
                 string query = string.Format(ResourceKeyTable.GetString90(), ResourceKeyTable.GetString91(), "en", ResourceKeyTable.GetString91());
-                T.wait_until(() => app.web_view.Source.Query == "?" + query);
+                Helpers.wait_until(() => app.web_view.Source.Query == "?" + query);
             }
         }
 
         private static string video_status(int status)
         {
-            return T.msg(ResourceKeyTable.GetString188(), 0, new JObject { { ResourceKeyTable.GetString54(), status }, { ResourceKeyTable.GetString191(), "" } });
+            return Helpers.msg(ResourceKeyTable.GetString188(), 0, new JObject { { ResourceKeyTable.GetString54(), status }, { ResourceKeyTable.GetString191(), "" } });
         }
 
         [Fact]
@@ -196,12 +196,12 @@ namespace Login_UI.Tests
                 Assert.Equal("en", (string)data[ResourceKeyTable.GetString137()][ResourceKeyTable.GetString162()]);
 
                 app.remote.send(video_status((int)ServiceCodes.EventKind.Succeeded));
-                T.wait_until(() => app.page_messages().Contains(page_command(ResourceKeyTable.GetString55(), ResourceKeyTable.GetString56(), "session-key")));
-                T.wait_until(() => app.form.Opacity == 0);
+                Helpers.wait_until(() => app.page_messages().Contains(page_command(ResourceKeyTable.GetString55(), ResourceKeyTable.GetString56(), "session-key")));
+                Helpers.wait_until(() => app.form.Opacity == 0);
 
                 // user32 can't run here: the D branch gets as far as the call and logs its failure.
                 app.remote.send(video_status((int)ServiceCodes.EventKind.AttemptCompleted));
-                T.wait_until(() => app.log().Contains(ResourceKeyTable.GetString80()));
+                Helpers.wait_until(() => app.log().Contains(ResourceKeyTable.GetString80()));
             }
         }
 
@@ -215,12 +215,12 @@ namespace Login_UI.Tests
                 string[] keys = { ResourceKeyTable.GetString193(), ResourceKeyTable.GetString192(), ResourceKeyTable.GetString194(), ResourceKeyTable.GetString195(), ResourceKeyTable.GetString196(), ResourceKeyTable.GetString198(), ResourceKeyTable.GetString199(), ResourceKeyTable.GetString205(), ResourceKeyTable.GetString206(), ResourceKeyTable.GetString207(), ResourceKeyTable.GetString208(), ResourceKeyTable.GetString209(), ResourceKeyTable.GetString200() };
                 for (int i = 0; i < keys.Length; i++)
                     info.Add(keys[i], i + 1);
-                app.remote.send(T.msg(ResourceKeyTable.GetString189(), 0, info));
-                T.wait_until(() => app.log().Contains("[Content Info]"));
+                app.remote.send(Helpers.msg(ResourceKeyTable.GetString189(), 0, info));
+                Helpers.wait_until(() => app.log().Contains("[Content Info]"));
                 app.remote.Dispose();
                 string folder = Path.Combine(app.dir, string.Format(ResourceKeyTable.GetString46(), Form_Login._product_name));
-                T.wait_until(() => T.read(Directory.GetFiles(folder).Single()).Contains("\n"));
-                string[] lines = T.read(Directory.GetFiles(folder).Single()).Trim().Split('\n').Select(line => line.TrimEnd('\r')).ToArray();
+                Helpers.wait_until(() => Helpers.read(Directory.GetFiles(folder).Single()).Contains("\n"));
+                string[] lines = Helpers.read(Directory.GetFiles(folder).Single()).Trim().Split('\n').Select(line => line.TrimEnd('\r')).ToArray();
                 Assert.Equal(ResourceKeyTable.GetString49(), lines[0]);
                 Assert.Equal(ResourceKeyTable.GetString49().Split(',').Length, lines[1].Split(',').Length);
                 Assert.EndsWith(",1,2,3,4,5,6,7,8,9,10,11,12,13", lines[1]);
@@ -230,7 +230,7 @@ namespace Login_UI.Tests
 
         private static string action_info(ServiceCodes.ActionKind action, int result, string text)
         {
-            return T.msg(ResourceKeyTable.GetString190(), 0, new JObject { { ResourceKeyTable.GetString212(), (int)action }, { ResourceKeyTable.GetString213(), result }, { ResourceKeyTable.GetString175(), text } });
+            return Helpers.msg(ResourceKeyTable.GetString190(), 0, new JObject { { ResourceKeyTable.GetString212(), (int)action }, { ResourceKeyTable.GetString213(), result }, { ResourceKeyTable.GetString175(), text } });
         }
 
         [Fact]
@@ -240,7 +240,7 @@ namespace Login_UI.Tests
             {
                 app.remote.send(action_info(ServiceCodes.ActionKind.CaptureResolution, 0, "1920x1080"));
                 app.remote.send(action_info(ServiceCodes.ActionKind.CaptureScreen, 3, "capture failed"));
-                Assert.Equal(UiResources.GetTextSix(), T.close_message_box());
+                Assert.Equal(UiResources.GetTextSix(), Helpers.close_message_box());
                 Assert.Equal("session-key", (string)app.service.take(ResourceKeyTable.GetString146())[ResourceKeyTable.GetString137()][ResourceKeyTable.GetString140()]);
                 Assert.Contains("Capture screen solution changed to '1920x1080'", app.log());
             }
@@ -264,7 +264,7 @@ namespace Login_UI.Tests
 
         private static string state_changed(int state)
         {
-            return T.msg(ResourceKeyTable.GetString180(), 0, new JObject { { ResourceKeyTable.GetString74(), state } });
+            return Helpers.msg(ResourceKeyTable.GetString180(), 0, new JObject { { ResourceKeyTable.GetString74(), state } });
         }
 
         [Fact]
@@ -274,7 +274,7 @@ namespace Login_UI.Tests
             {
                 app.remote.take(ResourceKeyTable.GetString157());
                 app.service.send(state_changed(3));
-                T.wait_until(() => app.log().Contains("[3]"));
+                Helpers.wait_until(() => app.log().Contains("[3]"));
                 Assert.False(app.service.has(ResourceKeyTable.GetString146()));
                 app.service.send(state_changed(14));
                 app.service.take(ResourceKeyTable.GetString146());
@@ -319,13 +319,13 @@ namespace Login_UI.Tests
             using (App app = new App(new Dictionary<string, object> { { ResourceKeyTable.GetString34(), 1 } }).loaded())
             {
                 app.form.BeginInvoke(new Action(app.form.Close));
-                T.answer_password("wrong");
-                T.wait_until(() => T.open_forms().OfType<Form_Passwd>().Count() == 0);
+                Helpers.answer_password("wrong");
+                Helpers.wait_until(() => Helpers.open_forms().OfType<Form_Passwd>().Count() == 0);
                 Assert.False(app.ended(500));
                 app.form.BeginInvoke(new Action(app.form.Close));
-                T.answer_password("secret");
+                Helpers.answer_password("secret");
                 Assert.True(app.ended());
-                T.wait_until(() => app.service.Ended, 5000, "pipe closed");
+                Helpers.wait_until(() => app.service.Ended, 5000, "pipe closed");
                 Assert.Contains(ResourceKeyTable.GetString83(), app.log());
                 // The background loop ends with the closed form.
                 typeof(Form_Login).GetMethod("delay_check", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app.form, new object[] { new string[3] });
@@ -339,7 +339,7 @@ namespace Login_UI.Tests
             {
                 ContextMenuStrip menu = app.web_view.ContextMenuStrip;
                 app.form.BeginInvoke(new Action(() => menu.Items["toolStripMenuItem_Exit"].PerformClick()));
-                T.answer_password("secret");
+                Helpers.answer_password("secret");
                 Assert.True(app.ended());
             }
         }
@@ -370,7 +370,7 @@ namespace Login_UI.Tests
                 Assert.Equal(FormBorderStyle.None, app.form.FormBorderStyle);
                 Assert.True(app.form.TopMost);
                 Assert.False(app.form.ShowInTaskbar);
-                Assert.NotNull(T.get<KioskGuard>(app.form, "m_kiosk_guard"));
+                Assert.NotNull(Helpers.get<KioskGuard>(app.form, "m_kiosk_guard"));
                 bool opened = true;
                 app.on_ui(() => opened = app.web_view.CoreWebView2.OpenWindow());
                 Assert.False(opened);

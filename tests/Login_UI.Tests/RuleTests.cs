@@ -42,8 +42,8 @@ namespace Login_UI.Tests
                     List<bool> results = new List<bool>();
                     session.AddLocalAuthCompleted(pass => results.Add(pass));
                     service.take(ResourceKeyTable.GetString136());
-                    service.send(T.msg(ResourceKeyTable.GetString136(), code));
-                    T.wait_until(() => results.Count == 1);
+                    service.send(Helpers.msg(ResourceKeyTable.GetString136(), code));
+                    Helpers.wait_until(() => results.Count == 1);
                     Assert.Equal(code == 0, results[0]);
                     Assert.Equal(code == 0, session.IsConnected());
                     session.DisconnectIpc();
@@ -58,7 +58,7 @@ namespace Login_UI.Tests
             using (PipeServer service = new PipeServer(new_pipe(), 0))
             {
                 DeepLinkSession session = connect(service);
-                T.wait_until(session.IsConnected);
+                Helpers.wait_until(session.IsConnected);
                 List<string> raised = new List<string>();
                 session.AddRemoteConnected((code, message) => raised.Add($"remote {code} {message}"));
                 session.AddLocalDeviceInfoReceived((code, name, id) => raised.Add($"device {code} '{name}' '{id}'"));
@@ -66,12 +66,12 @@ namespace Login_UI.Tests
                 session.AddVersionInfoReceived(version => raised.Add("version " + version));
 
                 service.send("{\"" + ResourceKeyTable.GetString174() + "\":0}");
-                service.send(T.msg(ResourceKeyTable.GetString169(), 0));
-                service.send(T.msg(ResourceKeyTable.GetString144(), 0, null, "no pipe"));
-                service.send(T.msg(ResourceKeyTable.GetString171(), null, new JObject { { ResourceKeyTable.GetString56(), "n" }, { ResourceKeyTable.GetString141(), "i" } }));
+                service.send(Helpers.msg(ResourceKeyTable.GetString169(), 0));
+                service.send(Helpers.msg(ResourceKeyTable.GetString144(), 0, null, "no pipe"));
+                service.send(Helpers.msg(ResourceKeyTable.GetString171(), null, new JObject { { ResourceKeyTable.GetString56(), "n" }, { ResourceKeyTable.GetString141(), "i" } }));
                 service.send("not json");
-                service.send(T.msg(ResourceKeyTable.GetString167(), 0, new JObject { { ResourceKeyTable.GetString68(), "9" } }));
-                T.wait_until(() => raised.Contains("version 9"));
+                service.send(Helpers.msg(ResourceKeyTable.GetString167(), 0, new JObject { { ResourceKeyTable.GetString68(), "9" } }));
+                Helpers.wait_until(() => raised.Contains("version 9"));
                 Assert.Equal(new[] { "remote 0 no pipe", "device -1 '' ''", "version 9" }, raised);
                 session.DisconnectIpc();
             }
@@ -83,11 +83,11 @@ namespace Login_UI.Tests
         private static DeepLinkSession remote_session(PipeServer service, PipeServer remote)
         {
             DeepLinkSession session = connect(service);
-            T.wait_until(session.IsConnected);
+            Helpers.wait_until(session.IsConnected);
             bool up = false;
             session.AddRemoteIpcConnected((pipe, key) => up = true);
-            service.send(T.msg(ResourceKeyTable.GetString144(), 0, new JObject { { ResourceKeyTable.GetString181(), remote.Name } }, "host"));
-            T.wait_until(() => up);
+            service.send(Helpers.msg(ResourceKeyTable.GetString144(), 0, new JObject { { ResourceKeyTable.GetString181(), remote.Name } }, "host"));
+            Helpers.wait_until(() => up);
             return session;
         }
 
@@ -126,10 +126,10 @@ namespace Login_UI.Tests
                 session.AddVideoInfoHandler(video => info = video);
                 session.AddDataReceived((string from, ref SEND_DATA data) => { sender = from; received = data; });
 
-                remote.send(T.msg(ResourceKeyTable.GetString189(), 0, new JObject { { ResourceKeyTable.GetString199(), 12.5 }, { ResourceKeyTable.GetString210(), 3 } }));
+                remote.send(Helpers.msg(ResourceKeyTable.GetString189(), 0, new JObject { { ResourceKeyTable.GetString199(), 12.5 }, { ResourceKeyTable.GetString210(), 3 } }));
                 JObject data = new JObject { { ResourceKeyTable.GetString159(), 101 }, { ResourceKeyTable.GetString160(), 1.5 }, { ResourceKeyTable.GetString161(), true }, { ResourceKeyTable.GetString162(), "text" } };
                 remote.send(new JObject { { ResourceKeyTable.GetString135(), ResourceKeyTable.GetString176() }, { ResourceKeyTable.GetString182(), "peer" }, { ResourceKeyTable.GetString137(), data } }.ToString(Newtonsoft.Json.Formatting.None));
-                T.wait_until(() => info.HasValue && sender != null);
+                Helpers.wait_until(() => info.HasValue && sender != null);
                 Assert.Equal(12.5, info.Value._rtt);
                 Assert.Equal(3, info.Value._time_stamp);
                 Assert.Equal(-1, info.Value._capture_fps);
@@ -156,7 +156,7 @@ namespace Login_UI.Tests
                     Assert.True(pipe.Connect(service.Name, 3000));
                     service.send("{}");
                     if (peer_closes) service.Dispose(); else pipe.Close();
-                    T.wait_until(() => ended == 1);
+                    Helpers.wait_until(() => ended == 1);
                     pipe.Close();
                     Thread.Sleep(200);
                     Assert.Equal(1, ended);
@@ -223,14 +223,14 @@ namespace Login_UI.Tests
         public void Exit_password_refuses_a_wrong_one_and_cancel()
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Form_Login._registry_path))
-                key.SetValue("ExitPassword", T.encrypt("secret"));
+                key.SetValue("ExitPassword", Helpers.encrypt("secret"));
             foreach (Tuple<string, bool> entry in new[] { Tuple.Create("wrong", true), Tuple.Create("secret", false) })
             {
                 Form_Passwd dialog = null;
                 Thread thread = new Thread(() => { dialog = new Form_Passwd(); dialog.ShowDialog(); });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
-                T.answer_password(entry.Item1, entry.Item2);
+                Helpers.answer_password(entry.Item1, entry.Item2);
                 Assert.True(thread.Join(5000));
                 Assert.False(dialog.IsMatchPasswd);
             }
@@ -253,7 +253,7 @@ namespace Login_UI.Tests
             Log.INFO("info line");
             Log.ERROR("error line");
             Assert.False(Log.init(Log.Logging_Level.WARN, dir, false));
-            string text = T.read(path);
+            string text = Helpers.read(path);
             Assert.DoesNotContain("info line", text);
             Assert.Contains("[ERROR] error line", text);
         }
